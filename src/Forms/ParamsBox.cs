@@ -1,0 +1,114 @@
+using System;
+using System.Windows.Forms;
+
+using BoardViewer;
+
+namespace BoardViewer.Forms
+{
+    internal partial class ParamsBox : Form
+    {
+        [System.Runtime.InteropServices.DllImport("Shell32.dll", EntryPoint = "SHChangeNotify", CharSet = System.Runtime.InteropServices.CharSet.Auto, SetLastError = true)]
+        public static extern void SHChangeNotify(uint wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2);
+
+        public ParamsBox()
+        {
+            InitializeComponent();
+
+            this.Text = "Параметры";
+
+            //File Associations
+
+            ListViewItem li;
+            foreach (string ext in Config.ProgExtensions)
+            {
+                li = listViewFileAssociation.Items.Add(ext);
+
+                // Pre-checked only when the current user's UserChoice names Config.ProgId.
+                if (IsExtensionAssociated(ext))
+                    li.Checked = true;
+            }
+        }
+
+        public void SaveParams()
+        {
+            ProcessExtensions();
+        }
+
+        //File Type Associations
+
+        private void ProcessExtensions()
+        {
+            // Every item is written: unchecked items are unassociated.
+            foreach (ListViewItem li in listViewFileAssociation.Items)
+            {
+                if (li.Checked)
+                    AssociateExtension(li.Text);
+                else
+                    UnassociateExtension(li.Text);
+            }
+        }
+
+        private void AssociateExtension(string ext)
+        {
+            // List entries may come with or without the leading dot; both map to the same key.
+            if (!ext.StartsWith("."))
+                ext = "." + ext;
+
+            Microsoft.Win32.RegistryKey applicationsKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Classes\\" + ext);
+            Microsoft.Win32.RegistryKey extKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext);
+
+            applicationsKey.SetValue(string.Empty, Config.ProgId);
+            // The existing UserChoice is removed before being recreated; passing false means no
+            // exception when it is absent.
+            extKey.DeleteSubKey("UserChoice", false);
+            extKey.CreateSubKey("UserChoice").SetValue("ProgId", Config.ProgId);
+
+            applicationsKey.Close();
+            extKey.Close();
+
+            // The shell is told once per associated extension so it reloads the new association.
+            SHChangeNotify(0x08000000, 0, IntPtr.Zero, IntPtr.Zero);
+        }
+
+        private void UnassociateExtension(string ext)
+        {
+            if (!ext.StartsWith("."))
+                ext = "." + ext;
+
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext, true);
+
+            // With no FileExts key there is nothing to remove.
+            if (key != null)
+            {
+                key.DeleteSubKey("UserChoice", false);
+                key.Close();
+            }
+        }
+
+        private static bool IsExtensionAssociated(string ext)
+        {
+            if (!ext.StartsWith("."))
+                ext = "." + ext;
+
+            Microsoft.Win32.RegistryKey userChoiceKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext + "\\UserChoice", false);
+
+            // A missing ProgId value reads as an empty string, so it counts as not associated.
+            return userChoiceKey != null && userChoiceKey.GetValue("ProgId", string.Empty).ToString() == Config.ProgId;
+        }
+
+        /// <summary>
+        /// Only ticks the boxes; the registry is written by SaveParams.
+        /// </summary>
+        private void buttonAssociateAll_Click(object sender, EventArgs e)
+        {
+            foreach (ListViewItem li in listViewFileAssociation.Items)
+                li.Checked = true;
+        }
+
+        private void buttonUnassociateAll_Click(object sender, EventArgs e)
+        {
+            foreach (ListViewItem li in listViewFileAssociation.Items)
+                li.Checked = false;
+        }
+    }
+}
