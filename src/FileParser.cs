@@ -199,7 +199,7 @@ namespace BoardViewer
 					case FileFormat.FZ:
 						data = GetDataFromFZ(); break;
 					default:
-						Error = "Формат файла не распознан.";
+						Error = Error ?? "Формат файла не распознан.";
 						break;
 				}
 			}
@@ -524,7 +524,7 @@ namespace BoardViewer
 						newPin.Y = Convert.ToInt32(words[1]);
 						// Part ids are 1-based, hence bothSidePins[partId - 1]. Rows whose part id
 						// is lower than the previous row's get no part, side or number.
-						if (partId >= bothSidePinIndex && partId > 0 && partId < bothSidePins.Count)
+						if (partId >= bothSidePinIndex && partId > 0 && partId <= bothSidePins.Count)
 						{
 							int pinPartMask = bothSidePins[partId - 1];
 							// Some ids in the mask list have no part row (the skipped numeric
@@ -688,8 +688,8 @@ namespace BoardViewer
 							string[] words = GetWords(row);
 
 							// Only lines starting with #<digits> define nets. The name joins word
-							// 2 onward, each preceded by a space. Example: "#12 x VCC 3V" gives id
-							// 12 and name " VCC 3V".
+							// 2 onward, separated by spaces. Example: "#12 x VCC 3V" gives id 12
+							// and name "VCC 3V".
 							var regex = new Regex("^#\\d+$");
 							if (regex.IsMatch(words[0]))
 							{
@@ -698,7 +698,7 @@ namespace BoardViewer
 								{
 									netName += " " + words[i - 1];
 								}
-								data.Nets.AddNetsRow(Convert.ToInt32(words[0].TrimStart(("#").ToCharArray())), netName);
+								data.Nets.AddNetsRow(Convert.ToInt32(words[0].TrimStart(("#").ToCharArray())), netName.TrimStart());
 							}
 						}
 						break;
@@ -885,12 +885,12 @@ namespace BoardViewer
 
 						// A part's pin count is the difference between consecutive pin offsets
 						// from the parts table. Example: offsets 0, 4, 10 give 4 pins to the first
-						// part and 6 to the second. The last part is treated as having 1 pin.
+						// part and 6 to the second. The last part owns the pins that remain.
 						int pinsCount;
 						if (currentPartIndex + 1 < bothSidePins.Count)
 							pinsCount = bothSidePins[currentPartIndex + 1] - bothSidePins[currentPartIndex];
 						else
-							pinsCount = 1;
+							pinsCount = int.MaxValue;
 
 						// Pin rows carry no part reference. The owner is found by counting pins
 						// against the counts above, so pin rows must appear in part order.

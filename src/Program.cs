@@ -1,0 +1,1 @@
+namespace BoardViewer { static class Program { static void Main(string[] args) { } } }
