@@ -106,9 +106,12 @@ namespace BoardViewer
         private BoardDataSet.PartsRow _selectedPart;
         private BoardDataSet.NetsRow _selectedNet;
 
+        private string _name;
+
         public Boardview(string filePath)
         {
             var parser = new FileParser(filePath);
+            _name = parser.BoardviewFile != null ? parser.BoardviewFile.Name : parser.BoardviewDir?.Name;
 
             if (parser.Error != null)
             {
@@ -737,10 +740,10 @@ namespace BoardViewer
         /// <summary>
         /// Returns a name of the file that was opened.
         /// </summary>
-        /// <returns>Always an empty string.</returns>
+        /// <returns>The file's name, or the folder's for a board in a folder.</returns>
         public string GetName()
         {
-            return "";
+            return _name;
         }
 
         /// <summary>
