@@ -215,7 +215,8 @@ namespace BoardViewer
 			var data = new BoardDataSet();
 			string yPinSide = null;
 
-			DbProviderFactory factory = DbProviderFactories.GetFactory("System.Data.OleDb");
+			// The configuration may name another OLE DB provider for Jet.
+			DbProviderFactory factory = DbProviderFactories.GetFactory(System.Configuration.ConfigurationManager.AppSettings["OleDbProvider"] ?? "System.Data.OleDb");
 			using (var connection = factory.CreateConnection())
 			{
 				// The .bv file is opened as a Jet database through OLE DB, which needs the Jet

@@ -34,6 +34,7 @@ namespace BoardViewer.Tests
         [InlineData("honhan.bdv", true)]
         [InlineData("tsict", true)]
         [InlineData("tsict/parts.asc", true)]
+        [InlineData("board.bv", true)]
         [InlineData("castw.cst", false)]
         [InlineData("board.cad", false)]
         [InlineData("gencad.cad", false)]
