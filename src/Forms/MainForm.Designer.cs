@@ -18,6 +18,7 @@ namespace BoardViewer.Forms
         private ToolStripButton buttonZoomIn;
         private ToolStripButton buttonZoomOut;
         private ToolStripButton buttonBestView;
+        private ToolStripButton buttonParams;
         private Panel canvas;
         private TableLayoutPanel tableLayoutPanelSide;
         private ComboBox comboBoxParts;
@@ -47,6 +48,7 @@ namespace BoardViewer.Forms
             this.buttonZoomIn = new ToolStripButton();
             this.buttonZoomOut = new ToolStripButton();
             this.buttonBestView = new ToolStripButton();
+            this.buttonParams = new ToolStripButton();
             this.canvas = new Panel();
             this.tableLayoutPanelSide = new TableLayoutPanel();
             this.comboBoxParts = new ComboBox();
@@ -74,7 +76,9 @@ namespace BoardViewer.Forms
             this.buttonRotate,
             this.buttonZoomIn,
             this.buttonZoomOut,
-            this.buttonBestView});
+            this.buttonBestView,
+            new ToolStripSeparator(),
+            this.buttonParams});
             this.toolStrip.Location = new Point(0, 0);
             this.toolStrip.Name = "toolStrip";
             this.toolStrip.Size = new Size(1024, 25);
@@ -121,6 +125,12 @@ namespace BoardViewer.Forms
             this.buttonBestView.Name = "buttonBestView";
             this.buttonBestView.Text = "Вся плата";
             this.buttonBestView.Click += new EventHandler(this.buttonBestView_Click);
+            // 
+            // buttonParams
+            // 
+            this.buttonParams.Name = "buttonParams";
+            this.buttonParams.Text = "Параметры";
+            this.buttonParams.Click += new EventHandler(this.buttonParams_Click);
             // 
             // canvas
             // 

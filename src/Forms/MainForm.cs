@@ -96,5 +96,14 @@ namespace BoardViewer.Forms
             if (boardview != null)
                 boardview.ShowBestView();
         }
+
+        private void buttonParams_Click(object sender, EventArgs e)
+        {
+            using (var paramsBox = new ParamsBox())
+            {
+                if (paramsBox.ShowDialog(this) == DialogResult.OK)
+                    paramsBox.SaveParams();
+            }
+        }
     }
 }
