@@ -101,8 +101,12 @@ namespace BoardViewer.Forms
         {
             using (var paramsBox = new ParamsBox())
             {
-                if (paramsBox.ShowDialog(this) == DialogResult.OK)
-                    paramsBox.SaveParams();
+                if (paramsBox.ShowDialog(this) != DialogResult.OK)
+                    return;
+
+                paramsBox.SaveParams();
+                if (boardview != null)
+                    boardview.Update();
             }
         }
     }

@@ -19,6 +19,11 @@ namespace BoardViewer.Forms
         private ListView listViewFileAssociation;
         private Button buttonUnassociateAll;
         private Button buttonAssociateAll;
+        private CheckBox checkBoxShowContour;
+        private CheckBox checkBoxShowPins;
+        private CheckBox checkBoxShowNails;
+        private CheckBox checkBoxShowHoles;
+        private CheckBox checkBoxHighlightSelectedNet;
 
         protected override void Dispose(bool disposing)
         {
@@ -37,10 +42,16 @@ namespace BoardViewer.Forms
             this.listViewFileAssociation = new ListView();
             this.label1 = new Label();
             this.tabPage2 = new TabPage();
+            this.checkBoxShowContour = new CheckBox();
+            this.checkBoxShowPins = new CheckBox();
+            this.checkBoxShowNails = new CheckBox();
+            this.checkBoxShowHoles = new CheckBox();
+            this.checkBoxHighlightSelectedNet = new CheckBox();
             this.buttonOk = new Button();
             this.buttonCancel = new Button();
             this.tabControlParams.SuspendLayout();
             this.tabPageAssociations.SuspendLayout();
+            this.tabPage2.SuspendLayout();
             this.SuspendLayout();
             // 
             // tabControlParams
@@ -120,6 +131,11 @@ namespace BoardViewer.Forms
             // 
             // tabPage2
             // 
+            this.tabPage2.Controls.Add(this.checkBoxShowContour);
+            this.tabPage2.Controls.Add(this.checkBoxShowPins);
+            this.tabPage2.Controls.Add(this.checkBoxShowNails);
+            this.tabPage2.Controls.Add(this.checkBoxShowHoles);
+            this.tabPage2.Controls.Add(this.checkBoxHighlightSelectedNet);
             this.tabPage2.Location = new Point(4, 22);
             this.tabPage2.Name = "tabPage2";
             this.tabPage2.Padding = new Padding(3);
@@ -127,6 +143,51 @@ namespace BoardViewer.Forms
             this.tabPage2.TabIndex = 1;
             this.tabPage2.Text = "Вид";
             this.tabPage2.UseVisualStyleBackColor = true;
+            // 
+            // checkBoxShowContour
+            // 
+            this.checkBoxShowContour.AutoSize = true;
+            this.checkBoxShowContour.Location = new Point(52, 18);
+            this.checkBoxShowContour.Name = "checkBoxShowContour";
+            this.checkBoxShowContour.TabIndex = 0;
+            this.checkBoxShowContour.Text = "Контур";
+            this.checkBoxShowContour.UseVisualStyleBackColor = true;
+            // 
+            // checkBoxShowPins
+            // 
+            this.checkBoxShowPins.AutoSize = true;
+            this.checkBoxShowPins.Location = new Point(52, 48);
+            this.checkBoxShowPins.Name = "checkBoxShowPins";
+            this.checkBoxShowPins.TabIndex = 1;
+            this.checkBoxShowPins.Text = "Пины";
+            this.checkBoxShowPins.UseVisualStyleBackColor = true;
+            // 
+            // checkBoxShowNails
+            // 
+            this.checkBoxShowNails.AutoSize = true;
+            this.checkBoxShowNails.Location = new Point(52, 78);
+            this.checkBoxShowNails.Name = "checkBoxShowNails";
+            this.checkBoxShowNails.TabIndex = 2;
+            this.checkBoxShowNails.Text = "Гвозди";
+            this.checkBoxShowNails.UseVisualStyleBackColor = true;
+            // 
+            // checkBoxShowHoles
+            // 
+            this.checkBoxShowHoles.AutoSize = true;
+            this.checkBoxShowHoles.Location = new Point(52, 108);
+            this.checkBoxShowHoles.Name = "checkBoxShowHoles";
+            this.checkBoxShowHoles.TabIndex = 3;
+            this.checkBoxShowHoles.Text = "Отверстия другой стороны";
+            this.checkBoxShowHoles.UseVisualStyleBackColor = true;
+            // 
+            // checkBoxHighlightSelectedNet
+            // 
+            this.checkBoxHighlightSelectedNet.AutoSize = true;
+            this.checkBoxHighlightSelectedNet.Location = new Point(52, 138);
+            this.checkBoxHighlightSelectedNet.Name = "checkBoxHighlightSelectedNet";
+            this.checkBoxHighlightSelectedNet.TabIndex = 4;
+            this.checkBoxHighlightSelectedNet.Text = "Подсвечивать выбранную цепь";
+            this.checkBoxHighlightSelectedNet.UseVisualStyleBackColor = true;
             // 
             // buttonOk
             // 
@@ -169,6 +230,8 @@ namespace BoardViewer.Forms
             this.tabControlParams.ResumeLayout(false);
             this.tabPageAssociations.ResumeLayout(false);
             this.tabPageAssociations.PerformLayout();
+            this.tabPage2.ResumeLayout(false);
+            this.tabPage2.PerformLayout();
             this.ResumeLayout(false);
 
         }

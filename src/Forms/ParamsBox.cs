@@ -16,6 +16,14 @@ namespace BoardViewer.Forms
 
             this.Text = "Параметры";
 
+            //View
+
+            checkBoxShowContour.Checked = Config.ShowContour;
+            checkBoxShowPins.Checked = Config.ShowPins;
+            checkBoxShowNails.Checked = Config.ShowNails;
+            checkBoxShowHoles.Checked = Config.ShowHoles;
+            checkBoxHighlightSelectedNet.Checked = Config.HighlightSelectedNet;
+
             //File Associations
 
             ListViewItem li;
@@ -31,6 +39,12 @@ namespace BoardViewer.Forms
 
         public void SaveParams()
         {
+            Config.ShowContour = checkBoxShowContour.Checked;
+            Config.ShowPins = checkBoxShowPins.Checked;
+            Config.ShowNails = checkBoxShowNails.Checked;
+            Config.ShowHoles = checkBoxShowHoles.Checked;
+            Config.HighlightSelectedNet = checkBoxHighlightSelectedNet.Checked;
+
             ProcessExtensions();
         }
 

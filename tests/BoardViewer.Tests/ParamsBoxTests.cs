@@ -72,5 +72,31 @@ namespace BoardViewer.Tests
                 Assert.All(Config.ProgExtensions, ext => Assert.Null(UserChoice(ext)));
             }
         }
+
+        private static readonly string[] ViewSwitches = { "checkBoxShowContour", "checkBoxShowPins", "checkBoxShowNails", "checkBoxShowHoles", "checkBoxHighlightSelectedNet" };
+
+        private static bool[] ViewConfig() => new[] { Config.ShowContour, Config.ShowPins, Config.ShowNails, Config.ShowHoles, Config.HighlightSelectedNet };
+
+        [Fact]
+        public void OkWritesTheViewTicksToConfigAndCancelLeavesIt()
+        {
+            using (var form = new MainForm())
+            {
+                form.Show();
+                try
+                {
+                    WithParams(form, box => { Array.ForEach(ViewSwitches, name => Find<CheckBox>(box, name).Checked = false); Press(box, "buttonCancel"); });
+                    Assert.All(ViewConfig(), Assert.True);
+
+                    WithParams(form, box => { Find<CheckBox>(box, "checkBoxShowPins").Checked = false; Find<CheckBox>(box, "checkBoxHighlightSelectedNet").Checked = false; Press(box, "buttonOk"); });
+                    Assert.Equal(new[] { true, false, true, true, false }, ViewConfig());
+                    Assert.Equal(ViewConfig(), ViewSwitches.Select(name => Find<CheckBox>(new ParamsBox(), name).Checked));
+                }
+                finally
+                {
+                    Config.ShowContour = Config.ShowPins = Config.ShowNails = Config.ShowHoles = Config.HighlightSelectedNet = true;
+                }
+            }
+        }
     }
 }
