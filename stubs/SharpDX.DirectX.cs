@@ -258,6 +258,10 @@ namespace SharpDX.Direct2D1
     {
         private readonly Graphics graphics;
 
+        // Direct2D takes any transform, and under one that isn't finite or invertible nothing
+        // shows; GDI+ refuses such a transform, so drawing is left out instead.
+        private bool visible = true;
+
         public RenderTarget(Factory factory, DXGI.Surface surface, RenderTargetProperties properties)
         {
             Factory = factory;
@@ -274,7 +278,14 @@ namespace SharpDX.Direct2D1
                 var m = graphics.Transform.Elements;
                 return new RawMatrix3x2(m[0], m[1], m[2], m[3], m[4], m[5]);
             }
-            set => graphics.Transform = new System.Drawing.Drawing2D.Matrix(value.M11, value.M12, value.M21, value.M22, value.M31, value.M32);
+            set
+            {
+                var determinant = (value.M11 * value.M22) - (value.M12 * value.M21);
+                visible = determinant != 0 && !float.IsNaN(determinant) && !float.IsInfinity(determinant)
+                    && !float.IsNaN(value.M31 + value.M32) && !float.IsInfinity(value.M31 + value.M32);
+                if (visible)
+                    graphics.Transform = new System.Drawing.Drawing2D.Matrix(value.M11, value.M12, value.M21, value.M22, value.M31, value.M32);
+            }
         }
 
         public void BeginDraw() { }
@@ -289,18 +300,21 @@ namespace SharpDX.Direct2D1
 
         public void DrawGeometry(Geometry geometry, Brush brush, float strokeWidth)
         {
+            if (!visible) return;
             using (var pen = new Pen(brush.DrawingColor, strokeWidth))
                 graphics.DrawPath(pen, geometry.Path);
         }
 
         public void DrawEllipse(Ellipse ellipse, Brush brush, float strokeWidth)
         {
+            if (!visible) return;
             using (var pen = new Pen(brush.DrawingColor, strokeWidth))
                 graphics.DrawEllipse(pen, Bounds(ellipse));
         }
 
         public void FillEllipse(Ellipse ellipse, Brush brush)
         {
+            if (!visible) return;
             using (var fill = new System.Drawing.SolidBrush(brush.DrawingColor))
                 graphics.FillEllipse(fill, Bounds(ellipse));
         }

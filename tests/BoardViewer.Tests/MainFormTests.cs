@@ -13,11 +13,11 @@ namespace BoardViewer.Tests
 
         private static string[] Names(ComboBox picker) => picker.Items.Cast<DataRowView>().Select(row => (string)row["Name"]).ToArray();
 
-        private static MainForm OpenToptest()
+        private static MainForm Open(string sample = "toptest.brd")
         {
             var form = new MainForm();
             form.Show();
-            form.OpenBoard(FileParserTests.Sample("toptest.brd"));
+            form.OpenBoard(FileParserTests.Sample(sample));
             Application.DoEvents();
             return form;
         }
@@ -25,7 +25,7 @@ namespace BoardViewer.Tests
         [Fact]
         public void PickersHoldTheBoardsPartsAndNets()
         {
-            using (var form = OpenToptest())
+            using (var form = Open())
             {
                 Assert.Equal(new[] { "C1", "R1", "U1" }, Names(Find<ComboBox>(form, "comboBoxParts")));
                 Assert.Equal(new[] { "GND", "SIG", "VCC" }, Names(Find<ComboBox>(form, "comboBoxNets")));
@@ -36,7 +36,7 @@ namespace BoardViewer.Tests
         [Fact]
         public void ChoosingAPartFillsThePartGridWithItsPins()
         {
-            using (var form = OpenToptest())
+            using (var form = Open())
             {
                 var parts = Find<ComboBox>(form, "comboBoxParts");
                 parts.SelectedIndex = parts.FindStringExact("U1");
@@ -50,7 +50,7 @@ namespace BoardViewer.Tests
         [Fact]
         public void ChoosingANetFillsTheNetGridAndDrawingLeavesTheBoardReady()
         {
-            using (var form = OpenToptest())
+            using (var form = Open())
             {
                 var nets = Find<ComboBox>(form, "comboBoxNets");
                 nets.SelectedIndex = nets.FindStringExact("VCC");
@@ -59,6 +59,17 @@ namespace BoardViewer.Tests
                 Assert.Equal(new[] { "R1 2", "C1 1", "U1 1" }, grid.Rows.Cast<DataRow>().Select(row => row["PartName"] + " " + row["PinName"]));
                 Assert.Equal("VCC", Find<Label>(form, "labelNetName").Text);
 
+                form.boardview.Update();
+                Assert.True(form.boardview.DrawerReady);
+            }
+        }
+
+        [Fact]
+        public void ABoardWithNothingToDrawStillOpensAndDraws()
+        {
+            using (var form = Open("allegro.brd"))
+            {
+                Assert.Equal(new[] { "GND", "SIG", "VCC" }, Names(Find<ComboBox>(form, "comboBoxNets")));
                 form.boardview.Update();
                 Assert.True(form.boardview.DrawerReady);
             }
