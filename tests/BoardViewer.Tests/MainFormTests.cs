@@ -9,7 +9,7 @@ namespace BoardViewer.Tests
     [Collection("Forms")]
     public class MainFormTests
     {
-        private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
+        internal static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
 
         private static string[] Names(ComboBox picker) => picker.Items.Cast<DataRowView>().Select(row => (string)row["Name"]).ToArray();
 

@@ -10,24 +10,34 @@ namespace BoardViewer.Tests
     [Collection("Forms")]
     public class ParamsBoxTests
     {
-        private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
-
         /// <summary>
-        /// Presses Параметры in the main window, then works the dialog that it opens.
+        /// Presses Параметры in the main window, then works the dialog that it opens. A failure
+        /// aborts the dialog and comes out here, so that the modal loop never waits for a user.
         /// </summary>
         private static void WithParams(MainForm form, Action<ParamsBox> work)
         {
+            Exception failure = null;
             var timer = new Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
                 var paramsBox = Application.OpenForms.OfType<ParamsBox>().FirstOrDefault();
                 if (paramsBox == null) return;
                 timer.Stop();
-                work(paramsBox);
+                try
+                {
+                    work(paramsBox);
+                }
+                catch (Exception exception)
+                {
+                    failure = exception;
+                    paramsBox.DialogResult = DialogResult.Abort;
+                }
             };
             timer.Start();
-            Find<ToolStrip>(form, "toolStrip").Items["buttonParams"].PerformClick();
+            MainFormTests.Find<ToolStrip>(form, "toolStrip").Items["buttonParams"].PerformClick();
             timer.Dispose();
+            if (failure != null)
+                throw failure;
         }
 
         /// <summary>
@@ -37,14 +47,14 @@ namespace BoardViewer.Tests
         {
             foreach (var name in buttons)
             {
-                var button = Find<Button>(box, name);
+                var button = MainFormTests.Find<Button>(box, name);
                 if (button.Parent is TabPage page)
                     ((TabControl)page.Parent).SelectedTab = page;
                 button.PerformClick();
             }
         }
 
-        private static bool[] Ticks() => Find<ListView>(new ParamsBox(), "listViewFileAssociation").Items.Cast<ListViewItem>().Select(item => item.Checked).ToArray();
+        private static bool[] Ticks() => MainFormTests.Find<ListView>(new ParamsBox(), "listViewFileAssociation").Items.Cast<ListViewItem>().Select(item => item.Checked).ToArray();
 
         private static string UserChoice(string ext) =>
             (string)Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext + "\\UserChoice")?.GetValue("ProgId");
@@ -85,12 +95,12 @@ namespace BoardViewer.Tests
                 form.Show();
                 try
                 {
-                    WithParams(form, box => { Array.ForEach(ViewSwitches, name => Find<CheckBox>(box, name).Checked = false); Press(box, "buttonCancel"); });
+                    WithParams(form, box => { Array.ForEach(ViewSwitches, name => MainFormTests.Find<CheckBox>(box, name).Checked = false); Press(box, "buttonCancel"); });
                     Assert.All(ViewConfig(), Assert.True);
 
-                    WithParams(form, box => { Find<CheckBox>(box, "checkBoxShowPins").Checked = false; Find<CheckBox>(box, "checkBoxHighlightSelectedNet").Checked = false; Press(box, "buttonOk"); });
+                    WithParams(form, box => { MainFormTests.Find<CheckBox>(box, "checkBoxShowPins").Checked = false; MainFormTests.Find<CheckBox>(box, "checkBoxHighlightSelectedNet").Checked = false; Press(box, "buttonOk"); });
                     Assert.Equal(new[] { true, false, true, true, false }, ViewConfig());
-                    Assert.Equal(ViewConfig(), ViewSwitches.Select(name => Find<CheckBox>(new ParamsBox(), name).Checked));
+                    Assert.Equal(ViewConfig(), ViewSwitches.Select(name => MainFormTests.Find<CheckBox>(new ParamsBox(), name).Checked));
                 }
                 finally
                 {
