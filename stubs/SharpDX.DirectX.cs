@@ -84,10 +84,8 @@ namespace SharpDX.DXGI
         internal SwapChain(SwapChainDescription description)
         {
             window = Control.FromHandle(description.OutputHandle);
-            // A width and height of 0 take the window's client size.
-            var width = description.ModeDescription.Width > 0 ? description.ModeDescription.Width : window.ClientSize.Width;
-            var height = description.ModeDescription.Height > 0 ? description.ModeDescription.Height : window.ClientSize.Height;
-            Buffer = new Bitmap(Math.Max(width, 1), Math.Max(height, 1));
+            // Drawer2D gives a width and height of 0, which take the window's client size.
+            Buffer = new Bitmap(Math.Max(window.ClientSize.Width, 1), Math.Max(window.ClientSize.Height, 1));
         }
 
         public Result Present(int syncInterval, PresentFlags flags)
@@ -188,7 +186,10 @@ namespace SharpDX.Direct2D1
 
     public abstract class Brush : IDisposable
     {
-        internal abstract System.Drawing.Color DrawingColor { get; }
+        internal System.Drawing.Color DrawingColor;
+
+        internal static System.Drawing.Color ToDrawingColor(RawColor4 color) =>
+            System.Drawing.Color.FromArgb((int)(color.A * 255), (int)(color.R * 255), (int)(color.G * 255), (int)(color.B * 255));
 
         public void Dispose() { }
     }
@@ -197,13 +198,8 @@ namespace SharpDX.Direct2D1
     {
         public SolidColorBrush(RenderTarget renderTarget, RawColor4 color)
         {
-            Color = color;
+            DrawingColor = ToDrawingColor(color);
         }
-
-        public RawColor4 Color { get; set; }
-
-        internal override System.Drawing.Color DrawingColor =>
-            System.Drawing.Color.FromArgb((int)(Color.A * 255), (int)(Color.R * 255), (int)(Color.G * 255), (int)(Color.B * 255));
     }
 
     public abstract class Geometry : IDisposable
@@ -273,11 +269,6 @@ namespace SharpDX.Direct2D1
 
         public RawMatrix3x2 Transform
         {
-            get
-            {
-                var m = graphics.Transform.Elements;
-                return new RawMatrix3x2(m[0], m[1], m[2], m[3], m[4], m[5]);
-            }
             set
             {
                 var determinant = (value.M11 * value.M22) - (value.M12 * value.M21);
@@ -294,8 +285,7 @@ namespace SharpDX.Direct2D1
 
         public void Clear(RawColor4? clearColor)
         {
-            var color = clearColor ?? new RawColor4(0, 0, 0, 0);
-            graphics.Clear(new SolidColorBrush(this, color).DrawingColor);
+            graphics.Clear(Brush.ToDrawingColor(clearColor ?? new RawColor4(0, 0, 0, 0)));
         }
 
         public void DrawGeometry(Geometry geometry, Brush brush, float strokeWidth)

@@ -23,7 +23,7 @@ namespace BoardViewer.Tests
         private static readonly string[] BoardPins = { "C1 SIG top", "C1 VCC top", "R1 GND top", "R1 VCC top", "U1 GND bottom", "U1 SIG bottom", "U1 VCC bottom" };
         private static readonly string[] BoardNails = { "GND bottom", "SIG top" };
 
-        private static string NetName(BoardDataSet data, BoardDataSet.PinsRow pin) =>
+        private static string NetName(BoardDataSet.PinsRow pin) =>
             ((BoardDataSet.NetsRow)pin.GetParentRow("Nets_Pins"))?.Name;
 
         private static string Side(bool onTop) => onTop ? "top" : "bottom";
@@ -48,8 +48,8 @@ namespace BoardViewer.Tests
 
             var pins = data.Pins.Rows.Cast<BoardDataSet.PinsRow>();
             Assert.Equal(BoardPins, pins.Where(p => !p.IsNail)
-                .Select(p => ((BoardDataSet.PartsRow)p.GetParentRow("Parts_Pins")).Name + " " + NetName(data, p) + " " + Side(p.OnTop)).OrderBy(p => p, StringComparer.Ordinal));
-            Assert.Equal(hasNails ? BoardNails : new string[0], pins.Where(p => p.IsNail).Select(p => NetName(data, p) + " " + Side(p.OnTop)).OrderBy(p => p));
+                .Select(p => ((BoardDataSet.PartsRow)p.GetParentRow("Parts_Pins")).Name + " " + NetName(p) + " " + Side(p.OnTop)).OrderBy(p => p, StringComparer.Ordinal));
+            Assert.Equal(hasNails ? BoardNails : new string[0], pins.Where(p => p.IsNail).Select(p => NetName(p) + " " + Side(p.OnTop)).OrderBy(p => p));
         }
 
         [Fact]
