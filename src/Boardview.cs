@@ -264,7 +264,7 @@ namespace BoardViewer
 
             // A selected pin that does not belong to the newly chosen net is dropped, so the pin
             // and net never disagree.
-            if (_selectedPin.RowState != DataRowState.Detached && _selectedPin.NetId != _selectedNet.Id)
+            if (_selectedPin.RowState != DataRowState.Detached && (_selectedPin.IsNull("NetId") || _selectedPin.NetId != _selectedNet.Id))
             {
                 _selectedPin = Data.Pins.NewPinsRow();
             }
@@ -493,7 +493,7 @@ namespace BoardViewer
                     BoardDataGridPart.Invoke((Action<object>)(o => { BoardDataGridPart.DataSource = o; }), tableForDataGrid);
                     // ClearSelection runs before the reselect because binding a new source selects
                     // the first row by default.
-                    BoardDataGridPart.ClearSelection();
+                    BoardDataGridPart.Invoke(new Action(BoardDataGridPart.ClearSelection));
 
                     if (selectedRowIndex != -1)
                     {
@@ -565,7 +565,7 @@ namespace BoardViewer
                     labelNetName.Invoke((Action<string>)(s => { labelNetName.Text = s; }), _selectedNet.Name);
 
                     BoardDataGridNet.Invoke((Action<object>)(o => { BoardDataGridNet.DataSource = o; }), tableForDataGrid);
-                    BoardDataGridNet.ClearSelection();
+                    BoardDataGridNet.Invoke(new Action(BoardDataGridNet.ClearSelection));
 
                     if (selectedRowIndex != -1)
                     {
@@ -965,10 +965,10 @@ namespace BoardViewer
                     var brush = new SharpDX.Direct2D1.SolidColorBrush(renderTarget, Config.BoardviewContourColor);
                     renderTarget.DrawGeometry(pathGeometry, brush, 1 / scale);
                     brush.Dispose();
-
-                    pathGeometry.Dispose();
-                    sink.Dispose();
                 }
+
+                pathGeometry.Dispose();
+                sink.Dispose();
             }
 
             #endregion
@@ -1021,7 +1021,7 @@ namespace BoardViewer
                         x = totalWidth - x;
                     }
 
-                    var isPartHighlited = Config.HighlightSelectedNet && (int)pin["NetId"] == selectedNetId;
+                    var isPartHighlited = Config.HighlightSelectedNet && !pin.IsNull("NetId") && (int)pin["NetId"] == selectedNetId;
                     var isPinSelected = pin.Equals(_selectedPin);
                     var isSelectedPart = partId == selectedPartId;
                     var pinRadius = isNail ? Config.NailRadius : Config.PinRadius;

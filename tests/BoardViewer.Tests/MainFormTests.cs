@@ -1,5 +1,8 @@
+using System;
 using System.Data;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BoardViewer.Forms;
 using Xunit;
@@ -61,6 +64,54 @@ namespace BoardViewer.Tests
 
                 form.boardview.Update();
                 Assert.True(form.boardview.DrawerReady);
+            }
+        }
+
+        /// <summary>
+        /// Clicks the canvas where the board point is drawn, as the mouse does: the cursor goes
+        /// there, then the button goes down and comes up.
+        /// </summary>
+        private static void Click(MainForm form, int x, int y)
+        {
+            var canvas = Find<Panel>(form, "canvas");
+            var point = SharpDX.Matrix3x2.TransformPoint(form.boardview.Drawer.TransformMatrix, new SharpDX.Vector2(x, y));
+            var at = new Point((int)Math.Round(point.X), (int)Math.Round(point.Y));
+            Cursor.Position = canvas.PointToScreen(at);
+            var args = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
+            foreach (var handler in new[] { "OnMouseDown", "OnMouseClick" })
+                typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(canvas, new object[] { args });
+        }
+
+        [Fact]
+        public void ClickingAPinSelectsItsPartAndNetFromAnotherThread()
+        {
+            // As under a debugger: a control touched off the thread that made it throws.
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                using (var form = Open())
+                {
+                    var data = FileParserTests.Read("toptest.brd");
+                    var pin = data.Pins.Rows.Cast<BoardDataSet.PinsRow>().Single(p => !p.IsPartIdNull() && p.PartId == data.Parts.FindByName("R1").Id && p.Num == "2");
+                    Click(form, pin.X, pin.Y);
+
+                    var netLabel = Find<Label>(form, "labelNetName");
+                    for (var waited = 0; netLabel.Text != "VCC" && waited < 5000; waited += 10)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(10);
+                    }
+                    Application.DoEvents();
+
+                    Assert.Equal("VCC", netLabel.Text);
+                    Assert.Equal("R1", Find<Label>(form, "labelPartName").Text);
+                    Assert.Equal(new[] { "2 VCC" }, Find<DataGridView>(form, "dataGridViewPart").SelectedRows.Cast<DataGridViewRow>().Select(row => row.Cells[1].Value + " " + row.Cells[2].Value));
+                    Assert.Equal(new[] { "R1 2" }, Find<DataGridView>(form, "dataGridViewNet").SelectedRows.Cast<DataGridViewRow>().Select(row => row.Cells[1].Value + " " + row.Cells[2].Value));
+                }
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
             }
         }
 
