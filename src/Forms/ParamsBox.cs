@@ -75,8 +75,10 @@ namespace BoardViewer.Forms
             // The existing UserChoice is removed before being recreated; passing false means no
             // exception when it is absent.
             extKey.DeleteSubKey("UserChoice", false);
-            extKey.CreateSubKey("UserChoice").SetValue("ProgId", Config.ProgId);
+            Microsoft.Win32.RegistryKey userChoiceKey = extKey.CreateSubKey("UserChoice");
+            userChoiceKey.SetValue("ProgId", Config.ProgId);
 
+            userChoiceKey.Close();
             applicationsKey.Close();
             extKey.Close();
 
@@ -91,11 +93,22 @@ namespace BoardViewer.Forms
 
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext, true);
 
-            // With no FileExts key there is nothing to remove.
+            // With no FileExts key there is nothing to remove, and a choice that names another
+            // program is not this program's to remove.
             if (key != null)
             {
-                key.DeleteSubKey("UserChoice", false);
+                if (IsExtensionAssociated(ext))
+                    key.DeleteSubKey("UserChoice", false);
                 key.Close();
+            }
+
+            // The class default is cleared only where it still names this program.
+            Microsoft.Win32.RegistryKey applicationsKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Classes\\" + ext, true);
+            if (applicationsKey != null)
+            {
+                if (applicationsKey.GetValue(string.Empty, string.Empty).ToString() == Config.ProgId)
+                    applicationsKey.DeleteValue(string.Empty, false);
+                applicationsKey.Close();
             }
         }
 
@@ -104,10 +117,11 @@ namespace BoardViewer.Forms
             if (!ext.StartsWith("."))
                 ext = "." + ext;
 
-            Microsoft.Win32.RegistryKey userChoiceKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext + "\\UserChoice", false);
-
-            // A missing ProgId value reads as an empty string, so it counts as not associated.
-            return userChoiceKey != null && userChoiceKey.GetValue("ProgId", string.Empty).ToString() == Config.ProgId;
+            using (Microsoft.Win32.RegistryKey userChoiceKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext + "\\UserChoice", false))
+            {
+                // A missing ProgId value reads as an empty string, so it counts as not associated.
+                return userChoiceKey != null && userChoiceKey.GetValue("ProgId", string.Empty).ToString() == Config.ProgId;
+            }
         }
 
         /// <summary>

@@ -59,14 +59,21 @@ namespace BoardViewer.Tests
         private static string UserChoice(string ext) =>
             (string)Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext + "\\UserChoice")?.GetValue("ProgId");
 
+        private static string ClassProgId(string ext) => (string)Registry.CurrentUser.OpenSubKey("Software\\Classes\\" + ext)?.GetValue("");
+
         [Fact]
         public void OkWritesTheTickedAssociationsAndCancelChangesNothing()
         {
+            // The user gave .fz to another program: that choice is not this program's to undo.
+            Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\.fz\\UserChoice").SetValue("ProgId", "OtherViewer");
+            Registry.CurrentUser.CreateSubKey("Software\\Classes\\.fz").SetValue("", "OtherViewer");
             using (var form = new MainForm())
             {
                 form.Show();
                 WithParams(form, box => Press(box, "buttonUnassociateAll", "buttonOk"));
                 Assert.All(Ticks(), Assert.False);
+                Assert.Equal("OtherViewer", UserChoice(".fz"));
+                Assert.Equal("OtherViewer", ClassProgId(".fz"));
 
                 WithParams(form, box => Press(box, "buttonAssociateAll", "buttonCancel"));
                 Assert.All(Ticks(), Assert.False);
@@ -75,11 +82,12 @@ namespace BoardViewer.Tests
                 WithParams(form, box => Press(box, "buttonAssociateAll", "buttonOk"));
                 Assert.All(Ticks(), Assert.True);
                 Assert.All(Config.ProgExtensions, ext => Assert.Equal(Config.ProgId, UserChoice(ext)));
-                Assert.Equal(Config.ProgId, Registry.CurrentUser.OpenSubKey("Software\\Classes\\.brd").GetValue(""));
+                Assert.All(Config.ProgExtensions, ext => Assert.Equal(Config.ProgId, ClassProgId(ext)));
 
                 WithParams(form, box => Press(box, "buttonUnassociateAll", "buttonOk"));
                 Assert.All(Ticks(), Assert.False);
                 Assert.All(Config.ProgExtensions, ext => Assert.Null(UserChoice(ext)));
+                Assert.All(Config.ProgExtensions, ext => Assert.Null(ClassProgId(ext)));
             }
         }
 
