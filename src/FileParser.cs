@@ -327,7 +327,7 @@ namespace BoardViewer
 			string yPinSide = null;
 
 			int line = 0;
-			var sr = new StreamReader(BoardviewFile.FullName, Encoding.GetEncoding("iso-8859-1"));
+			using var sr = new StreamReader(BoardviewFile.FullName, Encoding.GetEncoding("iso-8859-1"));
 			while (!sr.EndOfStream)
 			{
 				string row = sr.ReadLine();
@@ -455,7 +455,7 @@ namespace BoardViewer
 			int bothSidePinIndex = 0;
 			ushort pinNum = 0;
 
-			var sr = new StreamReader(BoardviewFile.FullName, Encoding.GetEncoding("iso-8859-1"));
+			using var sr = new StreamReader(BoardviewFile.FullName, Encoding.GetEncoding("iso-8859-1"));
 			while (!sr.EndOfStream)
 			{
 				string row = sr.ReadLine();
@@ -594,7 +594,7 @@ namespace BoardViewer
 
 			foreach (string fileName in TsictFileNames)
 			{
-				StreamReader sr;
+				StreamReader sr = null;
 
 				// The wildcard also matches names with a suffix, and the first match is used.
 				// Sections are read in the order of TsictFileNames, so parts exist before their
@@ -795,6 +795,7 @@ namespace BoardViewer
 						}
 						break;
 				}
+				sr?.Close();
 			}
 
 			var normalizeRules = new BoardDataSet.NormalizeRules
@@ -822,7 +823,7 @@ namespace BoardViewer
 			int currentPartIndex = 0;
 			ushort currentPartPinIndex = 1;
 
-			var sr = new StreamReader(BoardviewFile.FullName);
+			using var sr = new StreamReader(BoardviewFile.FullName);
 			while (!sr.EndOfStream)
 			{
 				string row = sr.ReadLine();
@@ -1017,7 +1018,7 @@ namespace BoardViewer
 			long cPadData = CPad_Pos + 4;
 			int cPadSize = 16;
 
-			BinaryReader br = new BinaryReader(File.Open(cstFileName, FileMode.Open));
+			using BinaryReader br = new BinaryReader(File.Open(cstFileName, FileMode.Open));
 			br.BaseStream.Position = cDevTable;
 			int partCount = br.ReadInt16();
 
@@ -1085,9 +1086,9 @@ namespace BoardViewer
 			if (File.Exists(lstFileName))
 			{
 				// Fixed-width column table for the .lst listing. The name is taken from columns 0
-				// to 6 and the description from columns 15 to 40.
+				// to 6 and the description from columns 15 to 40; shorter rows are padded to 41.
 				int[] cut = { 0, 7, 15, 41, 45, 57, 69, 75, 87, 91, 123, 144 };
-				var sr = new StreamReader(lstFileName);
+				using var sr = new StreamReader(lstFileName);
 				while (!sr.EndOfStream)
 				{
 					string row = sr.ReadLine();
@@ -1096,6 +1097,7 @@ namespace BoardViewer
 					// Rows that start with "$" are headers and carry no part.
 					if (row.Trim().Length == 0 || row.Substring(0, 1) == "$")
 						continue;
+					row = row.PadRight(cut[3]);
 					string partName = row.Substring(cut[0], cut[1]).Trim();
 					var part = data.Parts.FindByName(partName);
 					if (part != null)
@@ -1129,7 +1131,7 @@ namespace BoardViewer
 			var partDescriptions = new Hashtable();
 			var partName = string.Empty;
 
-			var sr = new StreamReader(BoardviewFile.FullName);
+			using var sr = new StreamReader(BoardviewFile.FullName);
 			while (!sr.EndOfStream)
 			{
 				string row = sr.ReadLine();
@@ -1163,15 +1165,15 @@ namespace BoardViewer
 						if (words.Length == 9)
 						{
 							// A part not found by name comes back detached; only such a row gets
-							// its fields filled from this line.
+							// its fields filled from this line and is added.
 							currentPart = data.GetPartByName(words[1]);
 							if (currentPart.RowState == DataRowState.Detached)
 							{
 								currentPart.Name = words[1].Trim();
 								currentPart.OnTop = Convert.ToInt32(words[7]) == 1;
 								currentPart.Rotation = Convert.ToInt16(words[8]);
+								data.Parts.AddPartsRow(currentPart);
 							}
-							data.Parts.AddPartsRow(currentPart);
 						}
 						break;
 
@@ -1247,7 +1249,7 @@ namespace BoardViewer
 			// in steps of 3.
 			var shapes = new Dictionary<string, ArrayList>(); //PinName,x,y list
 
-			var sr = new StreamReader(BoardviewFile.FullName);
+			using var sr = new StreamReader(BoardviewFile.FullName);
 			while (!sr.EndOfStream)
 			{
 				string row = sr.ReadLine();
@@ -1379,7 +1381,7 @@ namespace BoardViewer
 		private BoardDataSet GetDataFromAllegro()
 		{
 			var data = new BoardDataSet();
-			var br = new BinaryReader(File.OpenRead(BoardviewFile.FullName));
+			using var br = new BinaryReader(File.OpenRead(BoardviewFile.FullName));
 
 			// The block length at offset 408, plus 16, is measured from 4592. The net list ends
 			// where that block ends.
@@ -1596,6 +1598,9 @@ namespace BoardViewer
 						}
 						else
 						{
+							// The search goes on from the byte after the failed match's start,
+							// so a match that starts inside it is still found.
+							fs.Position -= matchCount;
 							headerFound = false;
 							matchCount = 0;
 						}

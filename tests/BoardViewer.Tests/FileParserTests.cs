@@ -71,6 +71,22 @@ namespace BoardViewer.Tests
             Assert.Equal(new[] { "1", "2", "3" }, data.Pins.Rows.Cast<BoardDataSet.PinsRow>().Where(p => !p.IsPartIdNull() && p.PartId == u1.Id).Select(p => p.Num));
         }
 
+        [Theory]
+        [InlineData("board.cad", "board.cad", "comp U1 0 0 0 0 0 2 0")]
+        [InlineData("castw.cst", "castw.lst", "J1")]
+        public void ReadersTakeARepeatedPartLineAndAShortListingLine(string sample, string edited, string line)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            foreach (var file in new[] { sample, edited })
+                File.Copy(Sample(file), Path.Combine(folder, file), true);
+            File.AppendAllText(Path.Combine(folder, edited), line + "\n");
+
+            var data = Read(Path.Combine(folder, sample));
+
+            Assert.Equal(new[] { "C1 CAP_1UF", "R1 RES_10K", "U1 MCU" }, data.Parts.Rows.Cast<BoardDataSet.PartsRow>().Select(p => p.Name + " " + p.Description).OrderBy(p => p));
+            Directory.Delete(folder, true);
+        }
+
         [Fact]
         public void ReadersKeepTheReasonTheyCannotOpenAPath()
         {
