@@ -195,16 +195,13 @@ namespace BoardViewer
 
             var pointOnBoard = SharpDX.Matrix3x2.TransformPoint(invertedTransformMatrix, point);
 
-            var pinFindX = pointOnBoard.X;
-            var pinFindY = pointOnBoard.Y;
-
-            _selectedPin = Data.GetPinByCoord(pinFindX, pinFindY, Side == side.Top);
+            _selectedPin = Data.GetPinByCoord(pointOnBoard.X, pointOnBoard.Y, Side == side.Top);
 
             // A detached row means no pin was hit; only then is a part searched at the same point,
             // and if neither is hit the net selection is cleared too.
             if (_selectedPin.RowState == DataRowState.Detached)
             {
-                _selectedPart = Data.GetPartByCoord(pinFindX, pinFindY, Side == side.Top);
+                _selectedPart = Data.GetPartByCoord(pointOnBoard.X, pointOnBoard.Y, Side == side.Top);
 
                 if (_selectedPart.RowState == DataRowState.Detached)
                 {
@@ -287,13 +284,11 @@ namespace BoardViewer
             _selectedPart = Data.GetPartByName(labelPartName.Text);
             _selectedNet = Data.GetNetByName((string)selectedRow.Cells[2].Value);
 
-            var selectedPinSide = (string)selectedRow.Cells[0].Value;
             var selectedPinName = (string)selectedRow.Cells[1].Value;
 
             // int.MinValue is used so that pins with a null PartId, mapped to -1 below, never
             // match when no part is selected.
             var selectedPartId = _selectedPart.IsNull("Id") ? int.MinValue : _selectedPart.Id;
-            var selectedNetId = _selectedNet.IsNull("Id") ? -1 : _selectedNet.Id;
 
             var selectedPin = Data.Pins.NewPinsRow();
 
@@ -301,7 +296,6 @@ namespace BoardViewer
             {
                 var currentName = pin.IsNull("Name") ? string.Empty : pin.Name;
                 var currentPartId = pin.IsNull("PartId") ? -1 : pin.PartId;
-                var currentNetId = pin.IsNull("NetId") ? -1 : pin.NetId;
                 var currentNum = pin.IsNull("Num") ? string.Empty : pin.Num;
 
                 if (currentPartId != selectedPartId)
@@ -309,7 +303,7 @@ namespace BoardViewer
 
                 // The grid shows Num when present and Name otherwise, so a pin matches if either
                 // equals the shown text.
-                if (currentName != selectedPinName && currentNum.ToString() != selectedPinName)
+                if (currentName != selectedPinName && currentNum != selectedPinName)
                     continue;
 
                 selectedPin = pin;
@@ -340,7 +334,6 @@ namespace BoardViewer
             _selectedPart = Data.GetPartByName((string)selectedRow.Cells[1].Value);
             _selectedNet = Data.GetNetByName(labelNetName.Text);
 
-            var selectedPinSide = (string)selectedRow.Cells[0].Value;
             var selectedPinName = (string)selectedRow.Cells[2].Value;
 
             // A detached part row and a pin with null PartId both map to -1, so a row without a
@@ -362,7 +355,7 @@ namespace BoardViewer
                 if (currentPartId != partIdFind || currentNetId != netIdFind)
                     continue;
 
-                if (currentName != selectedPinName && currentNum.ToString() != selectedPinName)
+                if (currentName != selectedPinName && currentNum != selectedPinName)
                     continue;
                 selectedPin = pin;
                 break;
@@ -455,7 +448,6 @@ namespace BoardViewer
                 foreach (var pin in pinView)
                 {
                     var currentRow = (BoardDataSet.PinsRow)((DataRowView)pin).Row;
-                    var partRow = currentRow.GetParentRow("Parts_Pins");
                     var netRow = currentRow.GetParentRow("Nets_Pins");
 
                     // Records the row of the current pin so it can be reselected after the new
@@ -470,7 +462,7 @@ namespace BoardViewer
                     // handler matches on either.
                     if (!currentRow.IsNull("Num"))
                     {
-                        pinName = currentRow.Num.ToString();
+                        pinName = currentRow.Num;
                     }
                     else if (!currentRow.IsNull("Name"))
                     {
@@ -542,7 +534,6 @@ namespace BoardViewer
                 {
                     var currentRow = (BoardDataSet.PinsRow)((DataRowView)pin).Row;
                     var partRow = currentRow.GetParentRow("Parts_Pins");
-                    var netRow = currentRow.GetParentRow("Nets_Pins");
 
                     if (currentRow.Equals(_selectedPin))
                     {
@@ -550,12 +541,11 @@ namespace BoardViewer
                     }
                     var partName = partRow == null || partRow.IsNull("Name") ? string.Empty : (string)partRow["Name"];
                     var partInfo = partRow == null || partRow.IsNull("Description") ? string.Empty : (string)partRow["Description"];
-                    // Despite its name, this holds the pin label: Name when present, otherwise
-                    // Num, otherwise empty.
-                    var connectedNet = currentRow.IsNull("Name") ? (currentRow.IsNull("Num") ? string.Empty : currentRow.Num.ToString()) : (string)currentRow["Name"];
+                    // The pin label: Name when present, otherwise Num, otherwise empty.
+                    var pinName = currentRow.IsNull("Name") ? (currentRow.IsNull("Num") ? string.Empty : currentRow.Num) : (string)currentRow["Name"];
                     var pinSide = currentRow.OnTop ? "В" : "Н";
 
-                    tableForDataGrid.Rows.Add(pinSide, partName, connectedNet, partInfo);
+                    tableForDataGrid.Rows.Add(pinSide, partName, pinName, partInfo);
 
                     rowCount++;
                 }
@@ -977,17 +967,15 @@ namespace BoardViewer
 
             if (Config.ShowPins || Config.ShowNails)
             {
-                foreach (var p in Data.Pins.Rows)
+                foreach (BoardDataSet.PinsRow pin in Data.Pins.Rows)
                 {
-                    var pin = (BoardDataSet.PinsRow)p;
-
                     var x = pin.X;
                     var y = pin.Y;
 
                     var currentSide = pin.OnTop ? side.Top : side.Bottom;
                     var partId = pin.IsPartIdNull() ? 0 : pin.PartId;
-                    var bothSide = (bool)pin["BothSide"];
-                    var isNail = (bool)pin["IsNail"];
+                    var bothSide = pin.BothSide;
+                    var isNail = pin.IsNail;
 
                     // Pins on the other side are skipped unless they go through both sides and
                     // holes are shown.
@@ -1021,9 +1009,8 @@ namespace BoardViewer
                         x = totalWidth - x;
                     }
 
-                    var isPartHighlited = Config.HighlightSelectedNet && !pin.IsNull("NetId") && (int)pin["NetId"] == selectedNetId;
+                    var isPinHighlighted = Config.HighlightSelectedNet && !pin.IsNull("NetId") && pin.NetId == selectedNetId;
                     var isPinSelected = pin.Equals(_selectedPin);
-                    var isSelectedPart = partId == selectedPartId;
                     var pinRadius = isNail ? Config.NailRadius : Config.PinRadius;
                     if (isNail)
                     {
@@ -1038,7 +1025,7 @@ namespace BoardViewer
                             renderTarget.FillEllipse(ellipse, brush);
                             brush.Dispose();
                         }
-                        else if (isPartHighlited)
+                        else if (isPinHighlighted)
                         {
                             var brush = new SharpDX.Direct2D1.SolidColorBrush(renderTarget, Config.HighlightedNailContourColor);
                             var ellipse = new SharpDX.Direct2D1.Ellipse(new SharpDX.Vector2(x, y), pinRadius, pinRadius);
@@ -1070,7 +1057,7 @@ namespace BoardViewer
                             renderTarget.FillEllipse(ellipse, brush);
                             brush.Dispose();
                         }
-                        else if (isPartHighlited)
+                        else if (isPinHighlighted)
                         {
                             var brush = new SharpDX.Direct2D1.SolidColorBrush(renderTarget, Config.HighlightedPinContourColor);
                             var ellipse = new SharpDX.Direct2D1.Ellipse(new SharpDX.Vector2(x, y), pinRadius, pinRadius);
@@ -1099,23 +1086,21 @@ namespace BoardViewer
 
             #endregion
 
-            foreach (var p in Data.Parts.Rows)
+            foreach (BoardDataSet.PartsRow part in Data.Parts.Rows)
             {
-                var part = (BoardDataSet.PartsRow)p;
-
                 var currentSide = part.OnTop ? side.Top : side.Bottom;
 
                 if (currentSide != Side) continue;
                 if (part.IsNull("Path")) continue;
 
-                var isSelected = (int)part["Id"] == selectedPartId;
-                var isHighlighted = highlightedPartIds.Contains((int)part["Id"]);
+                var isSelected = part.Id == selectedPartId;
+                var isHighlighted = highlightedPartIds.Contains(part.Id);
 
                 var pathGeometry = new SharpDX.Direct2D1.PathGeometry(renderTarget.Factory);
                 var sink = pathGeometry.Open();
 
                 // read points from parts path
-                var points = (PointF[])part["Path"];
+                var points = (PointF[])part.Path;
 
                 // The part path is assumed to hold at least one point; an empty array throws here.
                 sink.BeginFigure(new SharpDX.Vector2(points[0].X, points[0].Y), SharpDX.Direct2D1.FigureBegin.Hollow);
@@ -1141,7 +1126,7 @@ namespace BoardViewer
 
                 var brush = new SharpDX.Direct2D1.SolidColorBrush(renderTarget, color);
 
-                renderTarget.DrawGeometry(pathGeometry, brush, 1 / (Drawer.Scale == 0 ? 1f : Drawer.Scale));
+                renderTarget.DrawGeometry(pathGeometry, brush, 1 / scale);
 
                 brush.Dispose();
 
