@@ -213,7 +213,6 @@ namespace BoardViewer
 		private BoardDataSet GetDataFromBV()
 		{
 			var data = new BoardDataSet();
-			string yPinSide = null;
 
 			// The configuration may name another OLE DB provider for Jet.
 			DbProviderFactory factory = DbProviderFactories.GetFactory(System.Configuration.ConfigurationManager.AppSettings["OleDbProvider"] ?? "System.Data.OleDb");
@@ -264,10 +263,6 @@ namespace BoardViewer
 							partId = newPart.Id;
 						}
 
-						// Only the first pin's side is recorded.
-						if (yPinSide == null)
-							yPinSide = (onTop && bothSide == 1) ? bottomSideAbbr : topSideAbbr;
-
 						newPin.PartId = partId;
 						newPin.Num = reader.GetInt32(2).ToString();
 						newPin.Name = reader.GetString(3);
@@ -287,14 +282,14 @@ namespace BoardViewer
 				{
 					while (reader.Read())
 					{
-						var newTee = data.Pins.NewPinsRow();
-						newTee.X = (int)(reader.GetDouble(1) * 1000);
-						newTee.Y = (int)(reader.GetDouble(2) * 1000);
-						newTee.OnTop = (reader.GetString(5) == topSideAbbr) ? true : false;
-						newTee.IsNail = true;
-						newTee.Name = reader.GetString(0);
-						newTee.NetId = data.GetNetIdByName(reader.GetString(7), true);
-						data.Pins.AddPinsRow(newTee);
+						var newNail = data.Pins.NewPinsRow();
+						newNail.X = (int)(reader.GetDouble(1) * 1000);
+						newNail.Y = (int)(reader.GetDouble(2) * 1000);
+						newNail.OnTop = reader.GetString(5) == topSideAbbr;
+						newNail.IsNail = true;
+						newNail.Name = reader.GetString(0);
+						newNail.NetId = data.GetNetIdByName(reader.GetString(7), true);
+						data.Pins.AddPinsRow(newNail);
 					}
 				}
 				reader.Close();
@@ -315,16 +310,16 @@ namespace BoardViewer
 			var data = new BoardDataSet();
 			var section = DataType.Unknown;
 
-			bool partsTableRow0 = false;
-			bool nailsTableRow0 = false;
-			bool yRow1Column2 = false;
+			bool contourHeaderRead = false;
+			bool nailsHeaderRead = false;
+			bool partHeaderRead = false;
 
 			var format = CultureInfo.InvariantCulture.NumberFormat;
 
 			int currentPartId = 0;
 			bool currentPartOnTop = false;
 
-			string yPinSide = null;
+			string firstPinSide = null;
 
 			int line = 0;
 			using var sr = new StreamReader(BoardviewFile.FullName, Encoding.GetEncoding("iso-8859-1"));
@@ -356,9 +351,9 @@ namespace BoardViewer
 						// Radius" header row.
 						if (words.Length == 3 && words[0] == "X" && words[1] == "Y" && words[2] == "Radius")
 						{
-							partsTableRow0 = true;
+							contourHeaderRead = true;
 						}
-						else if (partsTableRow0 && words.Length == 3)
+						else if (contourHeaderRead && words.Length == 3)
 						{
 							var newContourRow = data.Contour.NewContourRow();
 							newContourRow.X = Convert.ToInt32(float.Parse(words[0], format) * 1000);
@@ -369,15 +364,15 @@ namespace BoardViewer
 						continue;
 
 					case DataType.Nails:
-						if (!nailsTableRow0 && words.Length == 11 && words[0] == "Nail" && words[1] == "X" && words[2] == "Y" && words[3] == "Type" && words[4] == "Grid" && words[5] == "T/B" && words[6] == "Net")
+						if (!nailsHeaderRead && words.Length == 11 && words[0] == "Nail" && words[1] == "X" && words[2] == "Y" && words[3] == "Type" && words[4] == "Grid" && words[5] == "T/B" && words[6] == "Net")
 						{
-							nailsTableRow0 = true;
+							nailsHeaderRead = true;
 						}
 						else
 						{
 							// Nail rows are used only after the column header and only with at
 							// least 8 words. Column 6 is the net id with a "#" prefix.
-							if (!nailsTableRow0 || words.Length < 8)
+							if (!nailsHeaderRead || words.Length < 8)
 								continue;
 
 							var newNail = data.Pins.NewPinsRow();
@@ -386,7 +381,7 @@ namespace BoardViewer
 							newNail.X = Convert.ToInt32(float.Parse(words[1], format) * 1000);
 							newNail.Y = Convert.ToInt32(float.Parse(words[2], format) * 1000);
 							newNail.NetId = Convert.ToInt32(words[6].TrimStart(("#").ToCharArray()));
-							newNail.OnTop = (words[5] == topSideAbbr) ? true : false;
+							newNail.OnTop = words[5] == topSideAbbr;
 							data.Pins.AddPinsRow(newNail);
 						}
 						continue;
@@ -401,22 +396,22 @@ namespace BoardViewer
 								currentPartId = data.GetPartIdByName(words[1]);
 								if (currentPartId == -1)
 								{
-									currentPartOnTop = (words[2] == topSideAbbr) ? true : false;
+									currentPartOnTop = words[2] == topSideAbbr;
 									var newPart = data.Parts.NewPartsRow();
 									newPart.Name = words[1];
 									newPart.OnTop = currentPartOnTop;
 									data.Parts.AddPartsRow(newPart);
 									currentPartId = newPart.Id;
 								}
-								yRow1Column2 = true;
+								partHeaderRead = true;
 								continue;
 							}
 						}
-						if (yRow1Column2)
+						if (partHeaderRead)
 						{
 							int bothSide = Convert.ToInt32(words[4]);
-							if (yPinSide == null)
-								yPinSide = (currentPartOnTop && bothSide == 1) ? bottomSideAbbr : topSideAbbr;
+							if (firstPinSide == null)
+								firstPinSide = (currentPartOnTop && bothSide == 1) ? bottomSideAbbr : topSideAbbr;
 
 							var newPin = data.Pins.NewPinsRow();
 							newPin.Num = words[0];
@@ -436,8 +431,8 @@ namespace BoardViewer
 
 			var normalizeRules = new BoardDataSet.NormalizeRules
 			{
-				InvertTopSide = (yPinSide == topSideAbbr) ? true : false,
-				InvertBottomSide = (yPinSide == bottomSideAbbr) ? true : false,
+				InvertTopSide = firstPinSide == topSideAbbr,
+				InvertBottomSide = firstPinSide == bottomSideAbbr,
 				InvertTopDirect = BoardDataSet.NormalizeRules.Direct.Horizontal,
 				InvertBottomDirect = BoardDataSet.NormalizeRules.Direct.Horizontal,
 				AutoDetectRotation = true
@@ -451,8 +446,8 @@ namespace BoardViewer
 			var data = new BoardDataSet();
 			var section = DataType.Unknown;
 
-			var bothSidePins = new List<int>();
-			int bothSidePinIndex = 0;
+			var partMasks = new List<int>();
+			int previousPartId = 0;
 			ushort pinNum = 0;
 
 			using var sr = new StreamReader(BoardviewFile.FullName, Encoding.GetEncoding("iso-8859-1"));
@@ -495,16 +490,16 @@ namespace BoardViewer
 
 						string partName = words[0];
 						int partMask = Convert.ToInt32(words[1]);
-						bothSidePins.Add(partMask);
+						partMasks.Add(partMask);
 
 						// Rows whose name is "..." or a number still add their mask, so that
-						// bothSidePins stays indexed by part id. They do not create a part.
+						// partMasks stays indexed by part id. They do not create a part.
 						if (partName == "..." || Int32.TryParse(partName, out int p)) //Part is numeric
 							continue;
 
 						var newPart = data.Parts.NewPartsRow();
 						newPart.Name = partName;
-						newPart.OnTop = (partMask == 1 || partMask == 5) ? true : false;
+						newPart.OnTop = partMask == 1 || partMask == 5;
 						data.Parts.AddPartsRow(newPart);
 						continue;
 
@@ -515,7 +510,7 @@ namespace BoardViewer
 						int partId = Convert.ToInt32(words[3]);
 						// The pin number restarts at 1 whenever the part id changes between
 						// consecutive rows. Pins of one part must therefore be contiguous.
-						if (bothSidePinIndex == partId)
+						if (previousPartId == partId)
 							pinNum++;
 						else
 							pinNum = 1;
@@ -523,17 +518,17 @@ namespace BoardViewer
 						var newPin = data.Pins.NewPinsRow();
 						newPin.X = Convert.ToInt32(words[0]);
 						newPin.Y = Convert.ToInt32(words[1]);
-						// Part ids are 1-based, hence bothSidePins[partId - 1]. Rows whose part id
+						// Part ids are 1-based, hence partMasks[partId - 1]. Rows whose part id
 						// is lower than the previous row's get no part, side or number.
-						if (partId >= bothSidePinIndex && partId > 0 && partId <= bothSidePins.Count)
+						if (partId >= previousPartId && partId > 0 && partId <= partMasks.Count)
 						{
-							int pinPartMask = bothSidePins[partId - 1];
+							int pinPartMask = partMasks[partId - 1];
 							// Some ids in the mask list have no part row (the skipped numeric
 							// names), so PartId is set only when that row exists.
 							if (partId <= data.Parts.Count)
 								newPin.PartId = partId;
-							newPin.OnTop = (pinPartMask == 1 || pinPartMask == 5) ? true : false;
-							newPin.BothSide = (pinPartMask == 1 || pinPartMask == 2) ? true : false;
+							newPin.OnTop = pinPartMask == 1 || pinPartMask == 5;
+							newPin.BothSide = pinPartMask == 1 || pinPartMask == 2;
 							newPin.Num = pinNum.ToString();
 						}
 						if (words.Length == 5)
@@ -541,7 +536,7 @@ namespace BoardViewer
 						else
 							newPin.NetId = Convert.ToInt32(words[2]);
 						data.Pins.AddPinsRow(newPin);
-						bothSidePinIndex = partId;
+						previousPartId = partId;
 						continue;
 
 					case DataType.Nails:
@@ -552,7 +547,7 @@ namespace BoardViewer
 						newNail.X = Convert.ToInt32(words[1]);
 						newNail.Y = Convert.ToInt32(words[2]);
 						newNail.IsNail = true;
-						newNail.OnTop = (Convert.ToInt32(words[3]) == 1) ? true : false;
+						newNail.OnTop = Convert.ToInt32(words[3]) == 1;
 
 						// When the name is not known yet, the nail's own first column becomes the
 						// net id.
@@ -587,10 +582,10 @@ namespace BoardViewer
 		{
 			var data = new BoardDataSet();
 
-			bool partsRow0 = false;
+			bool headerRead = false;
 			var format = CultureInfo.InvariantCulture.NumberFormat;
 
-			string yPinSide = null;
+			string firstPinSide = null;
 
 			foreach (string fileName in TsictFileNames)
 			{
@@ -610,7 +605,7 @@ namespace BoardViewer
 				{
 					case "format":
 						sr = files[0].OpenText();
-						partsRow0 = false;
+						headerRead = false;
 						while (!sr.EndOfStream)
 						{
 							string row = sr.ReadLine();
@@ -622,11 +617,11 @@ namespace BoardViewer
 
 							string[] words = GetWords(row);
 
-							if (!partsRow0 && words.Length == 3 && words[0] == "X" && words[1] == "Y" && words[2] == "Radius")
+							if (!headerRead && words.Length == 3 && words[0] == "X" && words[1] == "Y" && words[2] == "Radius")
 							{
-								partsRow0 = true;
+								headerRead = true;
 							}
-							else if (partsRow0 && words.Length == 3)
+							else if (headerRead && words.Length == 3)
 							{
 								var newContour = data.Contour.NewContourRow();
 								newContour.X = Convert.ToInt32(float.Parse(words[0], format) * 1000);
@@ -639,7 +634,7 @@ namespace BoardViewer
 
 					case "parts":
 						sr = files[0].OpenText();
-						partsRow0 = false;
+						headerRead = false;
 						while (!sr.EndOfStream)
 						{
 							string row = sr.ReadLine();
@@ -651,16 +646,16 @@ namespace BoardViewer
 
 							string[] words = GetWords(row);
 
-							if (!partsRow0 && words.Length == 8 && words[0] == "Part" && words[1] == "X" && words[2] == "Y" && words[3] == "Rot" && words[4] == "Grid" && words[5] == "T/B" && words[6] == "'Device'," && words[7] == "'Outline'")
+							if (!headerRead && words.Length == 8 && words[0] == "Part" && words[1] == "X" && words[2] == "Y" && words[3] == "Rot" && words[4] == "Grid" && words[5] == "T/B" && words[6] == "'Device'," && words[7] == "'Outline'")
 							{
-								partsRow0 = true;
+								headerRead = true;
 							}
-							else if (partsRow0 && words.Length == 8)
+							else if (headerRead && words.Length == 8)
 							{
 								var newPart = data.Parts.NewPartsRow();
 								newPart.Name = words[0];
 								newPart.Rotation = Convert.ToInt16(float.Parse(words[3], format));
-								newPart.OnTop = (words[5] == topSideAbbr) ? true : false;
+								newPart.OnTop = words[5] == topSideAbbr;
 								newPart.Description = words[6];
 								try
 								{
@@ -706,7 +701,7 @@ namespace BoardViewer
 
 					case "pins":
 						sr = files[0].OpenText();
-						partsRow0 = false;
+						headerRead = false;
 						int currentPartId = 0;
 						bool currentPartOnTop = false;
 						while (!sr.EndOfStream)
@@ -730,24 +725,24 @@ namespace BoardViewer
 									if (part != null)
 									{
 										currentPartId = part.Id;
-										currentPartOnTop = (words[2] == topSideAbbr) ? true : false;
-										partsRow0 = true;
+										currentPartOnTop = words[2] == topSideAbbr;
+										headerRead = true;
 									}
 									else
 									{
-										partsRow0 = false;
+										headerRead = false;
 									}
 									continue;
 								}
 							}
-							if (partsRow0)
+							if (headerRead)
 							{
 								// Column 4 is 0 for pins that go through both sides.
 								int bothSide = Convert.ToInt32(words[4]);
 								// The side is taken from the first pin only, and it decides which
 								// side Normalize inverts.
-								if (yPinSide == null)
-									yPinSide = (currentPartOnTop && bothSide == 1) ? bottomSideAbbr : topSideAbbr;
+								if (firstPinSide == null)
+									firstPinSide = (currentPartOnTop && bothSide == 1) ? bottomSideAbbr : topSideAbbr;
 
 								var newPin = data.Pins.NewPinsRow();
 								newPin.Num = words[0];
@@ -765,7 +760,7 @@ namespace BoardViewer
 
 					case "nails":
 						sr = files[0].OpenText();
-						partsRow0 = false;
+						headerRead = false;
 						while (!sr.EndOfStream)
 						{
 							string row = sr.ReadLine();
@@ -777,20 +772,20 @@ namespace BoardViewer
 
 							string[] words = GetWords(row);
 
-							if (!partsRow0 && words.Length == 11 && words[0] == "Nail" && words[1] == "X" && words[2] == "Y" && words[3] == "Type" && words[4] == "Grid" && words[5] == "T/B" && words[6] == "Net")
+							if (!headerRead && words.Length == 11 && words[0] == "Nail" && words[1] == "X" && words[2] == "Y" && words[3] == "Type" && words[4] == "Grid" && words[5] == "T/B" && words[6] == "Net")
 							{
-								partsRow0 = true;
+								headerRead = true;
 							}
-							else if (partsRow0 && words.Length >= 8)
+							else if (headerRead && words.Length >= 8)
 							{
-								var newTee = data.Pins.NewPinsRow();
-								newTee.IsNail = true;
-								newTee.Name = words[0];
-								newTee.X = Convert.ToInt32(float.Parse(words[1], format) * 1000);
-								newTee.Y = Convert.ToInt32(float.Parse(words[2], format) * 1000);
-								newTee.NetId = Convert.ToInt32(words[6].TrimStart(("#").ToCharArray()));
-								newTee.OnTop = (words[5] == topSideAbbr) ? true : false;
-								data.Pins.AddPinsRow(newTee);
+								var newNail = data.Pins.NewPinsRow();
+								newNail.IsNail = true;
+								newNail.Name = words[0];
+								newNail.X = Convert.ToInt32(float.Parse(words[1], format) * 1000);
+								newNail.Y = Convert.ToInt32(float.Parse(words[2], format) * 1000);
+								newNail.NetId = Convert.ToInt32(words[6].TrimStart(("#").ToCharArray()));
+								newNail.OnTop = words[5] == topSideAbbr;
+								data.Pins.AddPinsRow(newNail);
 							}
 						}
 						break;
@@ -800,8 +795,8 @@ namespace BoardViewer
 
 			var normalizeRules = new BoardDataSet.NormalizeRules
 			{
-				InvertTopSide = (yPinSide == topSideAbbr) ? true : false,
-				InvertBottomSide = (yPinSide == bottomSideAbbr) ? true : false,
+				InvertTopSide = firstPinSide == topSideAbbr,
+				InvertBottomSide = firstPinSide == bottomSideAbbr,
 				InvertTopDirect = BoardDataSet.NormalizeRules.Direct.Horizontal,
 				InvertBottomDirect = BoardDataSet.NormalizeRules.Direct.Horizontal,
 				AutoDetectRotation = true
@@ -815,10 +810,10 @@ namespace BoardViewer
 			var data = new BoardDataSet();
 			var section = DataType.Unknown;
 
-			var bothSidePins = new List<int>();
+			var pinOffsets = new List<int>();
 			var partsToRemove = new List<BoardDataSet.PartsRow>();
-			bool? yPinOrientation = null;
-			var yDimensions = new Boardview.Dimensions();
+			bool? code2IsTop = null;
+			var boardDimensions = new Boardview.Dimensions();
 
 			int currentPartIndex = 0;
 			ushort currentPartPinIndex = 1;
@@ -876,8 +871,8 @@ namespace BoardViewer
 
 						var newPart = data.Parts.NewPartsRow();
 						newPart.Name = words[0];
-						newPart.OnTop = (Convert.ToInt32(words[6]) == 1) ? true : false;
-						bothSidePins.Add(Convert.ToInt32(words[5]));
+						newPart.OnTop = Convert.ToInt32(words[6]) == 1;
+						pinOffsets.Add(Convert.ToInt32(words[5]));
 						data.Parts.AddPartsRow(newPart);
 						continue;
 
@@ -889,8 +884,8 @@ namespace BoardViewer
 						// from the parts table. Example: offsets 0, 4, 10 give 4 pins to the first
 						// part and 6 to the second. The last part owns the pins that remain.
 						int pinsCount;
-						if (currentPartIndex + 1 < bothSidePins.Count)
-							pinsCount = bothSidePins[currentPartIndex + 1] - bothSidePins[currentPartIndex];
+						if (currentPartIndex + 1 < pinOffsets.Count)
+							pinsCount = pinOffsets[currentPartIndex + 1] - pinOffsets[currentPartIndex];
 						else
 							pinsCount = int.MaxValue;
 
@@ -905,19 +900,19 @@ namespace BoardViewer
 						int partMask = Convert.ToInt32(words[3]);
 						// The first pin's side code is compared with the first part's side. This
 						// decides once, for the whole file, whether code 2 or code 1 means top.
-						if (yPinOrientation == null)
+						if (code2IsTop == null)
 						{
 							if ((bool)data.Parts.Rows[0]["OnTop"] && partMask == 2 || !(bool)data.Parts.Rows[0]["OnTop"] && partMask == 1)
-								yPinOrientation = true;
+								code2IsTop = true;
 							else
-								yPinOrientation = false;
+								code2IsTop = false;
 						}
 
 						var newPin = data.Pins.NewPinsRow();
 						newPin.X = Convert.ToInt32(words[0]);
 						newPin.Y = Convert.ToInt32(words[1]);
 						newPin.NetId = Convert.ToInt32(words[2]);
-						newPin.OnTop = (yPinOrientation == true && partMask == 2 || yPinOrientation == false && partMask == 1);
+						newPin.OnTop = (code2IsTop == true && partMask == 2 || code2IsTop == false && partMask == 1);
 						newPin.BothSide = (partMask == 0);
 						newPin.Num = currentPartPinIndex.ToString();
 
@@ -946,11 +941,11 @@ namespace BoardViewer
 							{
 								// The outline dimensions are computed once, on first need. This
 								// relies on the contour section coming before the pins.
-								if (yDimensions.IsEmpty())
+								if (boardDimensions.IsEmpty())
 								{
-									yDimensions = data.GetBoarviewDimensions(false);
+									boardDimensions = data.GetBoarviewDimensions(false);
 								}
-								newPin.Y = yDimensions.MinY * 2 + yDimensions.Height - newPin.Y;
+								newPin.Y = boardDimensions.MinY * 2 + boardDimensions.Height - newPin.Y;
 								newPin.OnTop = data.Parts[currentPartIndex].OnTop;
 							}
 						}
@@ -962,13 +957,13 @@ namespace BoardViewer
 					case DataType.Nails:
 						if (words.Length == 5)
 						{
-							var newTee = data.Pins.NewPinsRow();
-							newTee.NetId = Convert.ToInt32(words[0]);
-							newTee.X = Convert.ToInt32(words[1]);
-							newTee.Y = Convert.ToInt32(words[2]);
-							newTee.IsNail = true;
-							newTee.OnTop = (Convert.ToInt32(words[4]) == 1) ? true : false;
-							data.Pins.AddPinsRow(newTee);
+							var newNail = data.Pins.NewPinsRow();
+							newNail.NetId = Convert.ToInt32(words[0]);
+							newNail.X = Convert.ToInt32(words[1]);
+							newNail.Y = Convert.ToInt32(words[2]);
+							newNail.IsNail = true;
+							newNail.OnTop = Convert.ToInt32(words[4]) == 1;
+							data.Pins.AddPinsRow(newNail);
 						}
 						continue;
 				}
@@ -993,7 +988,6 @@ namespace BoardViewer
 		{
 			var data = new BoardDataSet();
 
-			BoardviewFile.Extension.ToLower();
 			string filePath = BoardviewDir.FullName + @"\" + Path.GetFileNameWithoutExtension(BoardviewFile.Name);
 
 			string cstFileName = filePath + ".cst";
@@ -1125,10 +1119,7 @@ namespace BoardViewer
 
 			var currentPart = data.Parts.NewPartsRow();
 			var currentPin = data.Pins.NewPinsRow();
-			var currentNet = data.Nets.NewNetsRow();
-			var currentBoardContour = data.Contour.NewContourRow();
 
-			var partDescriptions = new Hashtable();
 			var partName = string.Empty;
 
 			using var sr = new StreamReader(BoardviewFile.FullName);
@@ -1182,11 +1173,10 @@ namespace BoardViewer
 						words = GetWords(row, "\\s\\(");
 						foreach (string word in words)
 						{
-							string s = word;
-							string str1 = s.Trim(("() ").ToCharArray());
-							if (str1.ToLower().StartsWith("desc,"))
+							string property = word.Trim(("() ").ToCharArray());
+							if (property.ToLower().StartsWith("desc,"))
 							{
-								currentPart.Description = str1.Substring(5).Trim(("\")").ToCharArray());
+								currentPart.Description = property.Substring(5).Trim(("\")").ToCharArray());
 							}
 						}
 						break;
@@ -1385,18 +1375,16 @@ namespace BoardViewer
 
 			// The block length at offset 408, plus 16, is measured from 4592. The net list ends
 			// where that block ends.
-			br.BaseStream.Position = 404;
-			br.ReadInt32();
 			br.BaseStream.Position = 408;
-			int boardHeader = br.ReadInt32() + 16;
+			int netListEnd = br.ReadInt32() + 16;
 
-			boardHeader = boardHeader + 4592;
+			netListEnd = netListEnd + 4592;
 			br.BaseStream.Position = 4592;
 			int sectionType = br.ReadInt32();
 			if (sectionType == 3500)
 			{
 				br.BaseStream.Position += 12;
-				while (br.BaseStream.Position < boardHeader)
+				while (br.BaseStream.Position < netListEnd)
 				{
 					int netTypeMask = br.ReadInt32();
 					string netName = string.Empty;
@@ -1440,16 +1428,16 @@ namespace BoardViewer
 			}
 			fzMs.Close();
 
-			string data1 = Zlib.UncompressString(cutHeader);
+			string headerText = Zlib.UncompressString(cutHeader);
 			cutHeader = null;
-			var sr1 = new StringReader(data1);
+			var headerReader = new StringReader(headerText);
 
 			var section = DataType.Unknown;
 			var format = CultureInfo.InvariantCulture.NumberFormat;
 
 			while (true)
 			{
-				string row = sr1.ReadLine();
+				string row = headerReader.ReadLine();
 				if (row == null)
 					break;
 				row = row.Trim();
@@ -1474,7 +1462,7 @@ namespace BoardViewer
 							var part = data.Parts.NewPartsRow();
 							part.Name = words[1];
 							// SYM_MIRROR "NO" marks a part placed on the top side.
-							part.OnTop = (words[4] == "NO") ? true : false;
+							part.OnTop = words[4] == "NO";
 							if (words[5].Length > 0)
 								part.Rotation = (short)Convert.ToUInt16(words[5]);
 							data.Parts.AddPartsRow(part);
@@ -1508,13 +1496,13 @@ namespace BoardViewer
 				}
 			}
 
-			string data2 = Zlib.UncompressString(fzData);
+			string descriptionsText = Zlib.UncompressString(fzData);
 			fzData = null;
-			StringReader srData = new StringReader(data2);
+			var descriptionsReader = new StringReader(descriptionsText);
 
 			while (true)
 			{
-				string row = srData.ReadLine();
+				string row = descriptionsReader.ReadLine();
 				if (row == null)
 					break;
 				row = row.Trim();
@@ -1555,7 +1543,7 @@ namespace BoardViewer
 
 		private bool IsNumeric(string str)
 		{
-			return Int32.TryParse(str, out int val);
+			return Int32.TryParse(str, out _);
 		}
 
 		private string[] GetWords(string str, string delimiter = "\\s+")
