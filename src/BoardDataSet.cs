@@ -96,7 +96,7 @@ namespace BoardViewer
         /// The bounds of the outline; the pins count too when withPins is set or when the board
         /// has no outline.
         /// </summary>
-        public Boardview.Dimensions GetBoarviewDimensions(bool withPins)
+        public Boardview.Dimensions GetBoardviewDimensions(bool withPins)
         {
             var points = new List<Point>();
             foreach (ContourRow point in Contour.Rows)
@@ -181,7 +181,7 @@ namespace BoardViewer
         /// </summary>
         public void Normalize(NormalizeRules rules)
         {
-            var sizes = GetBoarviewDimensions(false);
+            var sizes = GetBoardviewDimensions(false);
 
             foreach (PinsRow pin in Pins.Rows)
             {

@@ -90,7 +90,7 @@ namespace BoardViewer
         {
             get
             {
-                if (_dimensions.IsEmpty()) _dimensions = Data.GetBoarviewDimensions(false);
+                if (_dimensions.IsEmpty()) _dimensions = Data.GetBoardviewDimensions(false);
                 return _dimensions;
             }
         }
@@ -696,12 +696,12 @@ namespace BoardViewer
                 // FindStringExact returns -1 when the name is not listed, which leaves the
                 // combobox with nothing selected.
                 combobox.Invoke((Action<int>)(i => { combobox.SelectedIndex = i; }), combobox.FindStringExact(combobox.Equals(PartsCombobox) ? _selectedPart.Name : _selectedNet.Name));
-                combobox.Invoke((Action<System.Drawing.Color>)(i => { combobox.BackColor = i; }), Config.ComboboxHighlitedColor);
+                combobox.Invoke((Action<System.Drawing.Color>)(i => { combobox.BackColor = i; }), Config.ComboboxHighlightedColor);
             }
             else
             {
                 combobox.SelectedIndex = combobox.FindStringExact(combobox.Equals(PartsCombobox) ? _selectedPart.Name : _selectedNet.Name);
-                combobox.BackColor = Config.ComboboxHighlitedColor;
+                combobox.BackColor = Config.ComboboxHighlightedColor;
             }
             _comboboxEventPrevented = false;
         }

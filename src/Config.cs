@@ -12,7 +12,7 @@ namespace BoardViewer
     {
         // Combobox colors 
         public static System.Drawing.Color ComboboxBackColor = SystemColors.InactiveCaption;
-		public static System.Drawing.Color ComboboxHighlitedColor = System.Drawing.Color.Yellow;
+		public static System.Drawing.Color ComboboxHighlightedColor = System.Drawing.Color.Yellow;
 
         // All pin colors 
         public static int PinRadius = 8;
@@ -53,7 +53,7 @@ namespace BoardViewer
         public static bool ShowNails = true;
         public static bool ShowHoles = true;
 
-        // Hifglight all nails and pins of the selected net
+        // Highlight all nails and pins of the selected net
         public static bool HighlightSelectedNet = true;
 
         public static string ProgId = "BoardViewer";

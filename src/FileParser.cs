@@ -943,7 +943,7 @@ namespace BoardViewer
 								// relies on the contour section coming before the pins.
 								if (boardDimensions.IsEmpty())
 								{
-									boardDimensions = data.GetBoarviewDimensions(false);
+									boardDimensions = data.GetBoardviewDimensions(false);
 								}
 								newPin.Y = boardDimensions.MinY * 2 + boardDimensions.Height - newPin.Y;
 								newPin.OnTop = data.Parts[currentPartIndex].OnTop;

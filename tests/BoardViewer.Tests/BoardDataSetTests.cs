@@ -63,7 +63,7 @@ namespace BoardViewer.Tests
             var data = Board(40, 100);
             data.Normalize(new BoardDataSet.NormalizeRules { AutoDetectRotation = true });
 
-            var sizes = data.GetBoarviewDimensions(false);
+            var sizes = data.GetBoardviewDimensions(false);
             Assert.Equal((-20, 50, 100, 40), (sizes.MinX, sizes.MinY, sizes.Width, sizes.Height));
             Assert.Equal(new Point(-10, 80), At(data, 0));
         }
@@ -89,7 +89,7 @@ namespace BoardViewer.Tests
             var data = Board();
             data.Contour.Clear();
 
-            var sizes = data.GetBoarviewDimensions(false);
+            var sizes = data.GetBoardviewDimensions(false);
 
             Assert.Equal((20, 30, 70, 20), (sizes.MinX, sizes.MinY, sizes.Width, sizes.Height));
         }
