@@ -12,8 +12,8 @@ namespace BoardViewer.Forms
 
         private TabControl tabControlParams;
         private TabPage tabPageAssociations;
-        private TabPage tabPage2;
-        private Label label1;
+        private TabPage tabPageView;
+        private Label labelAssociations;
         private Button buttonOk;
         private Button buttonCancel;
         private ListView listViewFileAssociation;
@@ -40,8 +40,8 @@ namespace BoardViewer.Forms
             this.buttonUnassociateAll = new Button();
             this.buttonAssociateAll = new Button();
             this.listViewFileAssociation = new ListView();
-            this.label1 = new Label();
-            this.tabPage2 = new TabPage();
+            this.labelAssociations = new Label();
+            this.tabPageView = new TabPage();
             this.checkBoxShowContour = new CheckBox();
             this.checkBoxShowPins = new CheckBox();
             this.checkBoxShowNails = new CheckBox();
@@ -51,7 +51,7 @@ namespace BoardViewer.Forms
             this.buttonCancel = new Button();
             this.tabControlParams.SuspendLayout();
             this.tabPageAssociations.SuspendLayout();
-            this.tabPage2.SuspendLayout();
+            this.tabPageView.SuspendLayout();
             this.SuspendLayout();
             // 
             // tabControlParams
@@ -59,7 +59,7 @@ namespace BoardViewer.Forms
             this.tabControlParams.Anchor = ((AnchorStyles)((((AnchorStyles.Top | AnchorStyles.Bottom)
                         | AnchorStyles.Left)
                         | AnchorStyles.Right)));
-            this.tabControlParams.Controls.Add(this.tabPage2);
+            this.tabControlParams.Controls.Add(this.tabPageView);
             this.tabControlParams.Controls.Add(this.tabPageAssociations);
             this.tabControlParams.Location = new Point(0, 12);
             this.tabControlParams.Name = "tabControlParams";
@@ -72,7 +72,7 @@ namespace BoardViewer.Forms
             this.tabPageAssociations.Controls.Add(this.buttonUnassociateAll);
             this.tabPageAssociations.Controls.Add(this.buttonAssociateAll);
             this.tabPageAssociations.Controls.Add(this.listViewFileAssociation);
-            this.tabPageAssociations.Controls.Add(this.label1);
+            this.tabPageAssociations.Controls.Add(this.labelAssociations);
             this.tabPageAssociations.Location = new Point(4, 22);
             this.tabPageAssociations.Name = "tabPageAssociations";
             this.tabPageAssociations.Padding = new Padding(3);
@@ -120,29 +120,29 @@ namespace BoardViewer.Forms
             this.listViewFileAssociation.UseCompatibleStateImageBehavior = false;
             this.listViewFileAssociation.View = View.List;
             // 
-            // label1
+            // labelAssociations
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new Point(49, 18);
-            this.label1.Name = "label1";
-            this.label1.Size = new Size(424, 13);
-            this.label1.TabIndex = 0;
-            this.label1.Text = "Назначить BoardViewer программой по умолчанию для следующих типов файлов :";
+            this.labelAssociations.AutoSize = true;
+            this.labelAssociations.Location = new Point(49, 18);
+            this.labelAssociations.Name = "labelAssociations";
+            this.labelAssociations.Size = new Size(424, 13);
+            this.labelAssociations.TabIndex = 0;
+            this.labelAssociations.Text = "Назначить BoardViewer программой по умолчанию для следующих типов файлов :";
             // 
-            // tabPage2
+            // tabPageView
             // 
-            this.tabPage2.Controls.Add(this.checkBoxShowContour);
-            this.tabPage2.Controls.Add(this.checkBoxShowPins);
-            this.tabPage2.Controls.Add(this.checkBoxShowNails);
-            this.tabPage2.Controls.Add(this.checkBoxShowHoles);
-            this.tabPage2.Controls.Add(this.checkBoxHighlightSelectedNet);
-            this.tabPage2.Location = new Point(4, 22);
-            this.tabPage2.Name = "tabPage2";
-            this.tabPage2.Padding = new Padding(3);
-            this.tabPage2.Size = new Size(524, 239);
-            this.tabPage2.TabIndex = 1;
-            this.tabPage2.Text = "Вид";
-            this.tabPage2.UseVisualStyleBackColor = true;
+            this.tabPageView.Controls.Add(this.checkBoxShowContour);
+            this.tabPageView.Controls.Add(this.checkBoxShowPins);
+            this.tabPageView.Controls.Add(this.checkBoxShowNails);
+            this.tabPageView.Controls.Add(this.checkBoxShowHoles);
+            this.tabPageView.Controls.Add(this.checkBoxHighlightSelectedNet);
+            this.tabPageView.Location = new Point(4, 22);
+            this.tabPageView.Name = "tabPageView";
+            this.tabPageView.Padding = new Padding(3);
+            this.tabPageView.Size = new Size(524, 239);
+            this.tabPageView.TabIndex = 1;
+            this.tabPageView.Text = "Вид";
+            this.tabPageView.UseVisualStyleBackColor = true;
             // 
             // checkBoxShowContour
             // 
@@ -230,8 +230,8 @@ namespace BoardViewer.Forms
             this.tabControlParams.ResumeLayout(false);
             this.tabPageAssociations.ResumeLayout(false);
             this.tabPageAssociations.PerformLayout();
-            this.tabPage2.ResumeLayout(false);
-            this.tabPage2.PerformLayout();
+            this.tabPageView.ResumeLayout(false);
+            this.tabPageView.PerformLayout();
             this.ResumeLayout(false);
 
         }

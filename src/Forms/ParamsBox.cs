@@ -68,10 +68,10 @@ namespace BoardViewer.Forms
             if (!ext.StartsWith("."))
                 ext = "." + ext;
 
-            Microsoft.Win32.RegistryKey applicationsKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Classes\\" + ext);
+            Microsoft.Win32.RegistryKey classesKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Classes\\" + ext);
             Microsoft.Win32.RegistryKey extKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext);
 
-            applicationsKey.SetValue(string.Empty, Config.ProgId);
+            classesKey.SetValue(string.Empty, Config.ProgId);
             // The existing UserChoice is removed before being recreated; passing false means no
             // exception when it is absent.
             extKey.DeleteSubKey("UserChoice", false);
@@ -79,7 +79,7 @@ namespace BoardViewer.Forms
             userChoiceKey.SetValue("ProgId", Config.ProgId);
 
             userChoiceKey.Close();
-            applicationsKey.Close();
+            classesKey.Close();
             extKey.Close();
 
             // The shell is told once per associated extension so it reloads the new association.
@@ -103,12 +103,12 @@ namespace BoardViewer.Forms
             }
 
             // The class default is cleared only where it still names this program.
-            Microsoft.Win32.RegistryKey applicationsKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Classes\\" + ext, true);
-            if (applicationsKey != null)
+            Microsoft.Win32.RegistryKey classesKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Classes\\" + ext, true);
+            if (classesKey != null)
             {
-                if (applicationsKey.GetValue(string.Empty, string.Empty).ToString() == Config.ProgId)
-                    applicationsKey.DeleteValue(string.Empty, false);
-                applicationsKey.Close();
+                if (classesKey.GetValue(string.Empty, string.Empty).ToString() == Config.ProgId)
+                    classesKey.DeleteValue(string.Empty, false);
+                classesKey.Close();
             }
         }
 
