@@ -542,7 +542,7 @@ namespace BoardViewer
                     var partName = partRow == null || partRow.IsNull("Name") ? string.Empty : (string)partRow["Name"];
                     var partInfo = partRow == null || partRow.IsNull("Description") ? string.Empty : (string)partRow["Description"];
                     // The pin label: Name when present, otherwise Num, otherwise empty.
-                    var pinName = currentRow.IsNull("Name") ? (currentRow.IsNull("Num") ? string.Empty : currentRow.Num) : (string)currentRow["Name"];
+                    var pinName = currentRow.IsNull("Name") ? (currentRow.IsNull("Num") ? string.Empty : currentRow.Num) : currentRow.Name;
                     var pinSide = currentRow.OnTop ? "В" : "Н";
 
                     tableForDataGrid.Rows.Add(pinSide, partName, pinName, partInfo);
@@ -929,10 +929,10 @@ namespace BoardViewer
                 // At least two contour points are needed to form a line.
                 if (Data.Contour.Rows.Count > 1)
                 {
-                    foreach (DataRow point in Data.Contour.Rows)
+                    foreach (BoardDataSet.ContourRow point in Data.Contour.Rows)
                     {
-                        var x = (int)point["X"];
-                        var y = (int)point["Y"];
+                        var x = point.X;
+                        var y = point.Y;
 
                         if (Side == side.Top)
                         {

@@ -902,7 +902,7 @@ namespace BoardViewer
 						// decides once, for the whole file, whether code 2 or code 1 means top.
 						if (code2IsTop == null)
 						{
-							if ((bool)data.Parts.Rows[0]["OnTop"] && partMask == 2 || !(bool)data.Parts.Rows[0]["OnTop"] && partMask == 1)
+							if (data.Parts[0].OnTop && partMask == 2 || !data.Parts[0].OnTop && partMask == 1)
 								code2IsTop = true;
 							else
 								code2IsTop = false;
