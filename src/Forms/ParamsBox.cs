@@ -68,14 +68,14 @@ namespace BoardViewer.Forms
             if (!ext.StartsWith("."))
                 ext = "." + ext;
 
-            Microsoft.Win32.RegistryKey classesKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Classes\\" + ext);
-            Microsoft.Win32.RegistryKey extKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext);
+            using Microsoft.Win32.RegistryKey classesKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Classes\\" + ext);
+            using Microsoft.Win32.RegistryKey extKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext);
 
             classesKey.SetValue(string.Empty, Config.ProgId);
             // The existing UserChoice is removed before being recreated; passing false means no
             // exception when it is absent.
             extKey.DeleteSubKey("UserChoice", false);
-            Microsoft.Win32.RegistryKey userChoiceKey = extKey.CreateSubKey("UserChoice");
+            using Microsoft.Win32.RegistryKey userChoiceKey = extKey.CreateSubKey("UserChoice");
             userChoiceKey.SetValue("ProgId", Config.ProgId);
 
             userChoiceKey.Close();
@@ -91,7 +91,7 @@ namespace BoardViewer.Forms
             if (!ext.StartsWith("."))
                 ext = "." + ext;
 
-            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext, true);
+            using Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + ext, true);
 
             // With no FileExts key there is nothing to remove, and a choice that names another
             // program is not this program's to remove.
@@ -103,7 +103,7 @@ namespace BoardViewer.Forms
             }
 
             // The class default is cleared only where it still names this program.
-            Microsoft.Win32.RegistryKey classesKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Classes\\" + ext, true);
+            using Microsoft.Win32.RegistryKey classesKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Classes\\" + ext, true);
             if (classesKey != null)
             {
                 if (classesKey.GetValue(string.Empty, string.Empty).ToString() == Config.ProgId)
