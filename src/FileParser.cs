@@ -380,7 +380,7 @@ namespace BoardViewer
 							newNail.Name = words[0];
 							newNail.X = Convert.ToInt32(float.Parse(words[1], format) * 1000);
 							newNail.Y = Convert.ToInt32(float.Parse(words[2], format) * 1000);
-							newNail.NetId = Convert.ToInt32(words[6].TrimStart(("#").ToCharArray()));
+							newNail.NetId = Convert.ToInt32(words[6].TrimStart('#'));
 							newNail.OnTop = words[5] == topSideAbbr;
 							data.Pins.AddPinsRow(newNail);
 						}
@@ -694,7 +694,7 @@ namespace BoardViewer
 								{
 									netName += " " + words[i - 1];
 								}
-								data.Nets.AddNetsRow(Convert.ToInt32(words[0].TrimStart(("#").ToCharArray())), netName.TrimStart());
+								data.Nets.AddNetsRow(Convert.ToInt32(words[0].TrimStart('#')), netName.TrimStart());
 							}
 						}
 						break;
@@ -783,7 +783,7 @@ namespace BoardViewer
 								newNail.Name = words[0];
 								newNail.X = Convert.ToInt32(float.Parse(words[1], format) * 1000);
 								newNail.Y = Convert.ToInt32(float.Parse(words[2], format) * 1000);
-								newNail.NetId = Convert.ToInt32(words[6].TrimStart(("#").ToCharArray()));
+								newNail.NetId = Convert.ToInt32(words[6].TrimStart('#'));
 								newNail.OnTop = words[5] == topSideAbbr;
 								data.Pins.AddPinsRow(newNail);
 							}
@@ -1173,10 +1173,10 @@ namespace BoardViewer
 						words = GetWords(row, "\\s\\(");
 						foreach (string word in words)
 						{
-							string property = word.Trim(("() ").ToCharArray());
+							string property = word.Trim('(', ')', ' ');
 							if (property.ToLower().StartsWith("desc,"))
 							{
-								currentPart.Description = property.Substring(5).Trim(("\")").ToCharArray());
+								currentPart.Description = property.Substring(5).Trim('"', ')');
 							}
 						}
 						break;
@@ -1203,7 +1203,7 @@ namespace BoardViewer
 							}
 							currentPin.X = Convert.ToInt32(float.Parse(words[2], format) * 1000);
 							currentPin.Y = Convert.ToInt32(float.Parse(words[3], format) * 1000);
-							currentPin.NetId = data.GetNetIdByName(words[8].TrimStart(("/").ToCharArray()), true);
+							currentPin.NetId = data.GetNetIdByName(words[8].TrimStart('/'), true);
 							currentPin.OnTop = Convert.ToInt32(words[5]) == 1;
 							data.Pins.AddPinsRow(currentPin);
 						}
