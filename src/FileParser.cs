@@ -494,7 +494,7 @@ namespace BoardViewer
 
 						// Rows whose name is "..." or a number still add their mask, so that
 						// partMasks stays indexed by part id. They do not create a part.
-						if (partName == "..." || Int32.TryParse(partName, out int p)) //Part is numeric
+						if (partName == "..." || Int32.TryParse(partName, out _)) //Part is numeric
 							continue;
 
 						var newPart = data.Parts.NewPartsRow();
@@ -1005,8 +1005,6 @@ namespace BoardViewer
 			long CTp_Pos = FileSearchString(cstFileName, "CTp", true);
 			long cTpTable = CTp_Pos - 8;
 
-			long CVia_Pos = FileSearchString(cstFileName, "CVia", true);
-
 			long CPad_Pos = FileSearchString(cstFileName, "CPad", true);
 			long cPadTable = CPad_Pos - 8;
 			long cPadData = CPad_Pos + 4;
@@ -1512,7 +1510,7 @@ namespace BoardViewer
 				// The second block is tab-separated. Column 1 is the description and column 3 is a
 				// space-separated list of part names that share it.
 				string[] words = GetWords(row, "\\t");
-				if (words.Length < 4) //package desription is missing
+				if (words.Length < 4) //package description is missing
 					continue;
 				if (words[3].Length == 0)
 					continue;
