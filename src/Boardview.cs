@@ -1004,7 +1004,7 @@ namespace BoardViewer
                     }
 
                     // mirror holes for the back side
-                    if (bothSide == true && currentSide != Side)
+                    if (bothSide && currentSide != Side)
                     {
                         x = totalWidth - x;
                     }
@@ -1115,7 +1115,7 @@ namespace BoardViewer
 
                 SharpDX.Color color;
 
-                if (isSelected == true)
+                if (isSelected)
                 {
                     color = Config.SelectedPartContourColor;
                 }
@@ -1146,13 +1146,13 @@ namespace BoardViewer
         public void Dispose()
         {
             // Data is released only if loading succeeded, since a failed parse leaves it unset.
-            if (DataReady == true)
+            if (DataReady)
             {
                 Data.Clear();
                 Data.Dispose();
             }
 
-            if (DrawerReady == true)
+            if (DrawerReady)
             {
                 // Canvas handlers are removed before the drawer is disposed so no click reaches a
                 // disposed drawer.
