@@ -26,10 +26,9 @@ namespace BoardViewer.Forms
 
             //File Associations
 
-            ListViewItem li;
             foreach (string ext in Config.ProgExtensions)
             {
-                li = listViewFileAssociation.Items.Add(ext);
+                ListViewItem li = listViewFileAssociation.Items.Add(ext);
 
                 // Pre-checked only when the current user's UserChoice names Config.ProgId.
                 if (IsExtensionAssociated(ext))
